@@ -49,7 +49,13 @@ namespace Agilent.TMFramework.Connectivity
             AgilentPXIRMServiceEventLog.Log = eventLogName;
 
             // Set overflow policy;
-            AgilentPXIRMServiceEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+            try
+            {
+                AgilentPXIRMServiceEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+            }
+            catch
+            {
+            }
 
             // create globally shared event
             IntPtr p = FullAccessSecurityDescriptor.SecAttr;

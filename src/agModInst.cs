@@ -56,7 +56,11 @@ namespace Agilent.TMFramework.Connectivity
         }
         AgModInstEventLog.Source        = eventLogSource;
         AgModInstEventLog.Log           = eventLogName;
-        AgModInstEventLog.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteAsNeeded, 0);
+        try
+        {
+          AgModInstEventLog.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteAsNeeded, 0);
+        }
+        catch { }
 
         m_eventLogInitialized = true;
       }
