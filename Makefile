@@ -20,7 +20,7 @@ $(BUILD)/lib%.so: stubs/%.c stubs/hwfile.c stubs/hwfile.h
 	cc -shared -fPIC -O2 -Wall -o $@ $< stubs/hwfile.c -ldl
 
 check: all
-	cd $(TESTS) && LD_LIBRARY_PATH=$(BUILD) mono xunit.console.exe IxvaRa.Tests.dll
+	cd $(TESTS) && MONO_IOMAP=all LD_LIBRARY_PATH=$(BUILD) mono xunit.console.exe IxvaRa.Tests.dll -noshadow
 
 # A fresh copy of the sample's registry, with its paths pointed at this checkout.
 sample: $(STUBS)

@@ -1,9 +1,11 @@
 /* Reader of the simulated PXI hardware file: see hwfile.h. */
+#define _GNU_SOURCE
 #include "hwfile.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <sys/stat.h>
 
 static struct hw_record *records;
 static int record_count = -1;
@@ -19,20 +21,46 @@ static char *trim(char *s)
     return s;
 }
 
-/* The file is read once, at the first question, and kept. */
+static void unload(void)
+{
+    int i, j;
+    for (i = 0; i < record_count; i++) {
+        free(records[i].kind);
+        for (j = 0; j < records[i].count; j++) {
+            free(records[i].key[j]);
+            free(records[i].value[j]);
+        }
+    }
+    free(records);
+    records = NULL;
+    record_count = -1;
+}
+
+/* The file is read at the first question and read again when its path or its contents change. */
 static int load(void)
 {
+    static char loaded_path[4096];
+    static struct stat loaded;
     const char *path = getenv("PXI_HW_FILE");
+    struct stat now;
     char line[4096];
     FILE *f;
 
-    if (record_count >= 0)
-        return record_count;
-    if (path == NULL || (f = fopen(path, "r")) == NULL)
+    if (path == NULL || stat(path, &now) != 0) {
+        unload();
         return 0;
+    }
+    if (record_count >= 0 && strcmp(path, loaded_path) == 0 && now.st_size == loaded.st_size &&
+        now.st_mtim.tv_sec == loaded.st_mtim.tv_sec && now.st_mtim.tv_nsec == loaded.st_mtim.tv_nsec)
+        return record_count;
+    unload();
+    if ((f = fopen(path, "r")) == NULL)
+        return 0;
+    hw_copy(loaded_path, path, sizeof loaded_path);
+    loaded = now;
     record_count = 0;
     while (fgets(line, sizeof line, f) != NULL) {
-        char *text = trim(line), *rest, *field;
+        char *text = trim(line), *rest, *field, *save = NULL;
         struct hw_record *r;
         if (*text == '\0' || *text == '#')
             continue;
@@ -43,7 +71,7 @@ static int load(void)
         if (rest != NULL)
             *rest++ = '\0';
         r->kind = strdup(text);
-        for (field = rest ? strtok(rest, "|") : NULL; field != NULL && r->count < HW_MAX_FIELDS; field = strtok(NULL, "|")) {
+        for (field = rest ? strtok_r(rest, "|", &save) : NULL; field != NULL && r->count < HW_MAX_FIELDS; field = strtok_r(NULL, "|", &save)) {
             char *eq = strchr(field, '=');
             if (eq == NULL)
                 continue;
