@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 // The tests share the process's registry, event log and environment, so they run one at a time.
@@ -46,6 +47,35 @@ namespace Agilent.TMFramework.Connectivity.Tests
             string path = Path.Combine(NewFolder(), "hardware.txt");
             File.WriteAllLines(path, records);
             Environment.SetEnvironmentVariable("PXI_HW_FILE", path);
+        }
+
+        /// <summary>Empties the PXISA tree of the registry and the event log.</summary>
+        public static void Reset()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\PXISA", false);
+            Log.Clear();
+        }
+
+        public static void SetValue(string key, string name, string value)
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
+                k.SetValue(name, value);
+        }
+
+        /// <summary>Writes a file of these lines into a new folder and returns the folder.</summary>
+        public static string WriteFolder(string name, params string[] lines)
+        {
+            string folder = NewFolder();
+            File.WriteAllLines(Path.Combine(folder, name), lines);
+            return folder;
+        }
+
+        public static bool Logged(string text)
+        {
+            foreach (EventLogEntry entry in Log.Entries)
+                if (entry.Message.Contains(text))
+                    return true;
+            return false;
         }
 
         /// <summary>A fresh %windir%.</summary>
