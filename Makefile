@@ -1,15 +1,17 @@
 # make        builds the service, the native stand-ins in stubs/ and the tests
 # make check  builds them and runs the tests under Mono
-# make start  starts the service on the sample system of stubs/sample; make stop stops it
+# make start  starts the service on the sample system of stubs/sample (HARDWARE=FILE for another
+#             hardware file); make stop stops it
 BUILD := $(CURDIR)/build
 SAMPLE := $(BUILD)/sample
 STUBS := $(patsubst stubs/%.c,$(BUILD)/lib%.so,$(filter-out stubs/hwfile.c,$(wildcard stubs/*.c)))
 TESTS := tests/bin/Debug/net48
+HARDWARE ?= $(CURDIR)/stubs/sample/hardware.txt
 
 # The environment that stands in for Windows: Mono's registry and event log, %windir%, the
 # simulated hardware file, the folder of the stand-ins' shared state, and the stand-ins themselves.
 SAMPLE_ENV := MONO_REGISTRY_PATH=$(SAMPLE)/registry MONO_EVENTLOG_TYPE=local:$(SAMPLE)/eventlog \
-	windir=$(SAMPLE)/windir MONO_IOMAP=all PXI_HW_FILE=$(CURDIR)/stubs/sample/hardware.txt \
+	windir=$(SAMPLE)/windir MONO_IOMAP=all PXI_HW_FILE=$(HARDWARE) \
 	PXI_STATE_DIR=$(SAMPLE)/state LD_LIBRARY_PATH=$(BUILD)
 
 all: $(STUBS)
