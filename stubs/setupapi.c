@@ -64,10 +64,13 @@ int SetupDiEnumDeviceInfo(void *set, uint32_t index, SP_DEVINFO_DATA *data)
     return 1;
 }
 
-/* Text for a REG_SZ, or a REG_MULTI_SZ of one string. */
+/* Text for a REG_SZ, or a REG_MULTI_SZ of one string; a missing text is a missing property. */
 static int put_text(const char *text, int multi, uint32_t *type, unsigned char *buffer, uint32_t size, uint32_t *required)
 {
-    uint32_t length = (uint32_t)strlen(text) + 1 + (multi ? 1 : 0);
+    uint32_t length;
+    if (text == NULL)
+        return 0;
+    length = (uint32_t)strlen(text) + 1 + (multi ? 1 : 0);
     if (type)
         *type = multi ? REG_MULTI_SZ : REG_SZ;
     if (required)
@@ -95,24 +98,19 @@ int SetupDiGetDeviceRegistryPropertyA(void *set, SP_DEVINFO_DATA *data, uint32_t
                                       unsigned char *buffer, uint32_t size, uint32_t *required)
 {
     struct hw_record *r = hw_nth("pci", (int)data->DevInst - 1);
-    const char *text = NULL;
     long long bus, dev, fun;
     char id[256];
     if (set == NULL || r == NULL)
         return 0;
     switch (property) {
     case SPDRP_DEVICEDESC:
-        text = hw_get(r, "desc");
-        return text ? put_text(text, 0, type, buffer, size, required) : 0;
+        return put_text(hw_get(r, "desc"), 0, type, buffer, size, required);
     case SPDRP_MFG:
-        text = hw_get(r, "mfg");
-        return text ? put_text(text, 0, type, buffer, size, required) : 0;
+        return put_text(hw_get(r, "mfg"), 0, type, buffer, size, required);
     case SPDRP_DRIVER:
-        text = hw_get(r, "driver");
-        return text ? put_text(text, 0, type, buffer, size, required) : 0;
+        return put_text(hw_get(r, "driver"), 0, type, buffer, size, required);
     case SPDRP_LOCATION_PATHS:
-        text = hw_get(r, "path");
-        return text ? put_text(text, 1, type, buffer, size, required) : 0;
+        return put_text(hw_get(r, "path"), 1, type, buffer, size, required);
     case SPDRP_HARDWAREID:
         if (!hw_get(r, "ven") || !hw_get(r, "id"))
             return 0;
