@@ -25,7 +25,7 @@ check: all
 	cd $(TESTS) && MONO_IOMAP=all LD_LIBRARY_PATH=$(BUILD) mono xunit.console.exe IxvaRa.Tests.dll -noshadow
 
 # A fresh copy of the sample's registry, with its paths pointed at this checkout.
-sample: $(STUBS)
+sample: all
 	rm -rf $(SAMPLE)
 	mkdir -p $(SAMPLE)/windir $(SAMPLE)/state $(SAMPLE)/eventlog
 	cp -r stubs/sample/registry $(SAMPLE)/registry
