@@ -93,14 +93,6 @@ struct hw_record *hw_nth(const char *kind, int n)
     return NULL;
 }
 
-int hw_count(const char *kind)
-{
-    int n = 0;
-    while (hw_nth(kind, n) != NULL)
-        n++;
-    return n;
-}
-
 struct hw_record *hw_instance(const char *kind, const char *vendor, const char *model, int n)
 {
     struct hw_record *r;

@@ -17,8 +17,6 @@ struct hw_record {
 
 /* The n-th record (from 0) of the given kind, or NULL. Returns NULL too when the file cannot be read. */
 struct hw_record *hw_nth(const char *kind, int n);
-/* The number of records of the given kind. */
-int hw_count(const char *kind);
 /* The n-th record (from 1) of the kind whose vendor and model match, ignoring case. */
 struct hw_record *hw_instance(const char *kind, const char *vendor, const char *model, int n);
 /* The record of the kind whose addr field is the given address. */
