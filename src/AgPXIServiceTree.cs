@@ -125,10 +125,10 @@ namespace Agilent.TMFramework.Connectivity
                                         // load DLL
                                         pChassisDriver.LoadPXIChassisDriver(pChassisDrvLibPath);
 
-                                        // A handle greater than zero is taken as a successful
-                                        // load. Any other value leads to the "failed to load"
+                                        // A nonzero handle is taken as a successful load. A
+                                        // zero handle leads to the "failed to load"
                                         // warning.
-                                        if (pChassisDriver.DriverHandle > 0)
+                                        if (pChassisDriver.DriverHandle != IntPtr.Zero)
                                         {
                                             // process API calls
                                             nCount = 0;
@@ -332,11 +332,11 @@ namespace Agilent.TMFramework.Connectivity
                                             {
                                                 Utility.EventViewerWriteEntry("Chassis API (GetCount) call failed for chassis: " + sChassisName + ". Skip processing...",
                                                     EventLogEntryType.Warning, event_log);
+                                                pChassisDriver.FreePXIChassisDriver();
                                                 continue;
                                             }
-                                            // The driver is freed only on this path. The warnings
-                                            // for a failed load and for a missing DLL never load
-                                            // anything to free.
+                                            // The warnings for a failed load and for a missing DLL
+                                            // never load anything to free.
                                             pChassisDriver.FreePXIChassisDriver();
                                         }
                                         else
@@ -371,6 +371,7 @@ namespace Agilent.TMFramework.Connectivity
                     // added before it stay in the list.
                     Utility.EventViewerWriteEntry("Unknown failure in process Agilent chassis. Message: " + ex.Message,
                         EventLogEntryType.Error, event_log);
+                    pChassisDriver.FreePXIChassisDriver();
                 }
             }
 
@@ -471,7 +472,7 @@ namespace Agilent.TMFramework.Connectivity
                                     // The driver is loaded and freed once per model, around that
                                     // model's instances.
                                     pModuleDriver.LoadPXIPeripheralModuleDriver(sModuleDrvLibPath);
-                                    if (pModuleDriver.DriverHandle > 0)
+                                    if (pModuleDriver.DriverHandle != IntPtr.Zero)
                                     {
                                         int iInstanceCount = 0;
                                         int ret = pModuleDriver.PXISA_PeripheralModule_GetCount(pxiVendor, sModuleName, out iInstanceCount);
@@ -651,6 +652,7 @@ namespace Agilent.TMFramework.Connectivity
                     // still logged, and modules added so far stay in the list.
                     Utility.EventViewerWriteEntry("Retrieving Agilent peripheral module raised an exception. Message = " + ex.Message,
                         EventLogEntryType.Warning, event_log);
+                    pModuleDriver.FreePXIPeripheralModuleDriver();
                 }
 
                 Utility.EventViewerWriteEntry("Total number of Agilent peripheral modules found is: " + peripheralModuleList.Count.ToString(),
@@ -705,8 +707,8 @@ namespace Agilent.TMFramework.Connectivity
 
         /// <summary>
         /// Fills the maximum and negotiated link widths for one module using a driver the caller
-        /// has already loaded. The instance is identified by its Model value together with its
-        /// AddressInfo. Failures are logged, and the fields are left as they were.
+        /// has already loaded. The instance is identified by its InstanceName value together with
+        /// its AddressInfo. Failures are logged, and the fields are left as they were.
         /// </summary>
         public static void GetPeripheralModuleInformation(PXIPeripheralModule pModuleInstance, PXIPeripheralModuleDriver pModuleDriver, EventLog event_log)
         {
@@ -714,7 +716,7 @@ namespace Agilent.TMFramework.Connectivity
             {
                 int ret;
                 int Attribute = 0;
-                ret = pModuleDriver.PXISA_PeripheralModule_GetInformation(pModuleInstance.Model, pModuleInstance.AddressInfo,
+                ret = pModuleDriver.PXISA_PeripheralModule_GetInformation(pModuleInstance.InstanceName, pModuleInstance.AddressInfo,
                     (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_MAX, out Attribute);
                 if (0 == ret)
                 {
@@ -726,7 +728,7 @@ namespace Agilent.TMFramework.Connectivity
                         EventLogEntryType.Warning, event_log);
                 }
                 Attribute = 0;
-                ret = pModuleDriver.PXISA_PeripheralModule_GetInformation(pModuleInstance.Model, pModuleInstance.AddressInfo,
+                ret = pModuleDriver.PXISA_PeripheralModule_GetInformation(pModuleInstance.InstanceName, pModuleInstance.AddressInfo,
                     (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_NEGOTIATED, out Attribute);
                 if (0 == ret)
                 {
@@ -850,6 +852,7 @@ namespace Agilent.TMFramework.Connectivity
         public static ArrayList SystemModules(string sModuleModel, EventLog event_log)
         {
             ArrayList systemModuleList = new ArrayList();
+            PXISystemModuleDriver pModuleDriver = new PXISystemModuleDriver();
             try
             {
                 using (RegistryKey myRegKey1 = Registry.LocalMachine.OpenSubKey(pxiSystemModulesKeyPath))
@@ -860,7 +863,6 @@ namespace Agilent.TMFramework.Connectivity
                     {
                         int ret;
                         string sModuleDrvLibPath = string.Empty;
-                        PXISystemModuleDriver pModuleDriver = new PXISystemModuleDriver();
                         string sModuleKeyPath = @"SOFTWARE\PXISA\Services\System Modules\" + pxiVendor + @"\" + sModuleModel;
 
                         using (RegistryKey myRegKey2 = Registry.LocalMachine.OpenSubKey(sModuleKeyPath))
@@ -879,7 +881,7 @@ namespace Agilent.TMFramework.Connectivity
                         if (sModuleDrvLibPath != string.Empty)
                         {
                             pModuleDriver.LoadPXISystemModuleDriver(sModuleDrvLibPath);
-                            if (pModuleDriver.DriverHandle > 0)
+                            if (pModuleDriver.DriverHandle != IntPtr.Zero)
                             {
                                 iModuleCount = 0;
                                 ret = pModuleDriver.PXISA_SystemModule_GetCount(pxiVendor, sModuleModel, out iModuleCount);
@@ -1116,13 +1118,12 @@ namespace Agilent.TMFramework.Connectivity
                                         {
                                             Utility.EventViewerWriteEntry("Chassis EEPROM is successfully retrieved by system module API for Agilent system module: " + 
                                                 systemModule.InstanceName, EventLogEntryType.Information, event_log);
-                                            // The 256 bytes are decoded as UTF-8 into 256 chars,
-                                            // and the fields are then cut out by character
-                                            // position. This layout only lines up when the data is
-                                            // single-byte text.
-                                            Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
+                                            // The 256 bytes are decoded as Latin-1 into 256 chars,
+                                            // one a byte, and the fields are then cut out by
+                                            // character position.
+                                            Decoder latin1Decoder = Encoding.GetEncoding(28591).GetDecoder();
                                             char[] chars = new char[256];
-                                            utf8Decoder.GetChars(systemModule.ChassisEEPROM, 0, 256, chars, 0);
+                                            latin1Decoder.GetChars(systemModule.ChassisEEPROM, 0, 256, chars, 0);
 
                                             char[] temp1 = new char[60];
                                             char[] temp2 = new char[40];
@@ -1137,12 +1138,11 @@ namespace Agilent.TMFramework.Connectivity
                                             string str2 = new string(temp2);
                                             string str3 = new string(temp3);
 
-                                            // Each field ends at its first NUL. A window without a
-                                            // NUL makes Substring throw, which drops this model's
-                                            // whole list through the catch below.
-                                            systemModule.ChassisVendor = str1.Substring(0, str1.IndexOf('\0'));
-                                            systemModule.ChassisModel = str2.Substring(0, str2.IndexOf('\0'));
-                                            systemModule.ChassisSerialNumber = str3.Substring(0, str3.IndexOf('\0'));
+                                            // Each field ends at its first NUL, or fills its whole
+                                            // window.
+                                            systemModule.ChassisVendor = str1.Split('\0')[0];
+                                            systemModule.ChassisModel = str2.Split('\0')[0];
+                                            systemModule.ChassisSerialNumber = str3.Split('\0')[0];
 
                                             Utility.EventViewerWriteEntry("Chassis EEPROM reports chassis vendor: " + systemModule.ChassisVendor +
                                                 ", chassis model: " + systemModule.ChassisModel + ", and chassis SN: " + systemModule.ChassisSerialNumber,
@@ -1181,6 +1181,7 @@ namespace Agilent.TMFramework.Connectivity
             catch (Exception ex)
             {
                 Utility.EventViewerWriteEntry("Exception raised in processing sysem module: " + sModuleModel + ". Message = " + ex.Message, EventLogEntryType.Warning, event_log);
+                pModuleDriver.FreePXISystemModuleDriver();
             }
 
             return systemModuleList;

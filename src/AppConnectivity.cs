@@ -60,7 +60,7 @@ namespace Agilent.TMFramework.Connectivity
 			if(generic_PMDriver_path != String.Empty)
 			{
 				ppmd_control_generic.LoadPXIPeripheralModuleDriver(generic_PMDriver_path);
-				if(ppmd_control_generic.DriverHandle > 0)
+				if(ppmd_control_generic.DriverHandle != IntPtr.Zero)
 					Utility.EventViewerWriteEntry("Agilent PXIe generic peripheral module driver is loaded successfully.", EventLogEntryType.Information, event_log);
 				else
 					Utility.EventViewerWriteEntry("Failed to load Agilent PXIe generic peripheral module driver.", EventLogEntryType.Warning, event_log);
@@ -218,7 +218,7 @@ namespace Agilent.TMFramework.Connectivity
 								if(String.Equals(generic_PMDriver_path, specific_PMDriver_path) != true && specific_PMDriver_path != String.Empty)
 								{
 									ppmd_control_specific.LoadPXIPeripheralModuleDriver(specific_PMDriver_path);
-									if(ppmd_control_specific.DriverHandle > 0)
+									if(ppmd_control_specific.DriverHandle != IntPtr.Zero)
 									{
 										Utility.EventViewerWriteEntry("Specific peripheral module driver is successfully loaded for Agilent PXI device: " + 
 											agt_module.AddressInfo, EventLogEntryType.Information, event_log);
@@ -232,7 +232,7 @@ namespace Agilent.TMFramework.Connectivity
 										Utility.EventViewerWriteEntry("Failed to load specific peripheral module driver for Agilent PXI device: " + 
 											agt_module.AddressInfo, EventLogEntryType.Warning, event_log);
 								}
-								else if (ppmd_control_generic.DriverHandle > 0)
+								else if (ppmd_control_generic.DriverHandle != IntPtr.Zero)
 								{
 									AgPXIServiceTree.GetPeripheralModuleInformation(agt_module, ppmd_control_generic, event_log);
 								}
@@ -267,6 +267,7 @@ namespace Agilent.TMFramework.Connectivity
 							{
 								// A failure here skips only this device. It is not added to the
 								// list, and the loop continues with the next device.
+								is_BAR_checked = false;
 								Utility.EventViewerWriteEntry("Failed to check BAR order for Agilent PXI device " + device.Model + ". Exception message: " + e.Message, EventLogEntryType.Warning, event_log);
 							}							
 						}
@@ -276,7 +277,7 @@ namespace Agilent.TMFramework.Connectivity
 			else
 				Utility.EventViewerWriteEntry("PCI tree is NULL.", EventLogEntryType.Warning, event_log);
 			
-			if(ppmd_control_generic.DriverHandle > 0)
+			if(ppmd_control_generic.DriverHandle != IntPtr.Zero)
 				ppmd_control_generic.FreePXIPeripheralModuleDriver();
 
 			return agt_module_list;
@@ -687,14 +688,14 @@ namespace Agilent.TMFramework.Connectivity
 		private const String GetChassisEEPROM = "PXISA_SystemModule_GetChassisEEPROM";
 		private const String SMBusOperation = "PXISA_SystemModule_SMBusOperation";
 
-		private int driverHandle;
+		private IntPtr driverHandle;
 
 		public PXISystemModuleDriver()
 		{
-			driverHandle = 0;
+			driverHandle = IntPtr.Zero;
 		}
 
-		public int DriverHandle
+		public IntPtr DriverHandle
 		{
 			get { return driverHandle; }
 		}
@@ -706,16 +707,19 @@ namespace Agilent.TMFramework.Connectivity
 
 		public void FreePXISystemModuleDriver()
 		{
-			if(driverHandle > 0)
+			if(driverHandle != IntPtr.Zero)
+			{
 				WinApi.FreeLibrary(driverHandle);
+				driverHandle = IntPtr.Zero;
+			}
 		}
 
 		public int PXISA_SystemModule_GetCount(String vendor, String model, out int count)
 		{
 			// The export is looked up again on every call, so a handle of 0 simply finds nothing
 			// and takes the -1 path.
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
+			if(proAddress != IntPtr.Zero)
 			{
 				SystemModule_GetCount dynamicCall = (SystemModule_GetCount) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetCount));
 				return dynamicCall(vendor, model, out count);
@@ -726,8 +730,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_SystemModule_GetName(String vendor, String model, int index, StringBuilder name, StringBuilder addressInfo)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetName);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetName);
+			if(proAddress != IntPtr.Zero)
 			{
 				SystemModule_GetName dynamicCall = (SystemModule_GetName) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetName));
 				return dynamicCall(vendor, model, index, name, addressInfo);
@@ -739,8 +743,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_SystemModule_GetInformation(String name, String addressInfo, int field, out int value)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
+			if(proAddress != IntPtr.Zero)
 			{
 				SystemModule_GetInformation dynamicCall = (SystemModule_GetInformation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetInformation));
 				return dynamicCall(name, addressInfo, field, out value);
@@ -751,8 +755,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_SystemModule_GetChassisEeprom(String name, String addressInfo, byte[] chassisEeprom)
 		{			
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetChassisEEPROM);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetChassisEEPROM);
+			if(proAddress != IntPtr.Zero)
 			{
 				SystemModule_GetChassisEeprom dynamicCall = (SystemModule_GetChassisEeprom) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetChassisEeprom));
 				return dynamicCall(name, addressInfo, chassisEeprom);
@@ -763,8 +767,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_SystemModule_SMBusOperation(String name, String addressInfo, int protocol, int address, int command, int packetErrorCode, int writeBufferCount, char[] writeBuffer, out int readBufferCount, char[] readBuffer)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, SMBusOperation);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, SMBusOperation);
+			if(proAddress != IntPtr.Zero)
 			{
 				SystemModule_SMBusOperation dynamicCall = (SystemModule_SMBusOperation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_SMBusOperation));
 				return dynamicCall(name, addressInfo, protocol, address, command, packetErrorCode, writeBufferCount, writeBuffer, out readBufferCount, readBuffer);
@@ -777,8 +781,8 @@ namespace Agilent.TMFramework.Connectivity
 	#endregion
 	#region PXIPeripheralModuleDriverControl
 	/// <summary>
-	/// Same pattern for peripheral module drivers. DriverHandle &gt; 0 is the only sign that the
-	/// library loaded.
+	/// Same pattern for peripheral module drivers. A nonzero DriverHandle is the only sign that
+	/// the library loaded.
 	/// </summary>
 	public class PXIPeripheralModuleDriver
 	{
@@ -791,14 +795,14 @@ namespace Agilent.TMFramework.Connectivity
 		private const String GetInformation = "PXISA_PeripheralModule_GetInformation";
 		private const String GetInformationEx = "PXISA_PeripheralModule_GetInformationEx";
 
-		private int driverHandle;
+		private IntPtr driverHandle;
 
 		public PXIPeripheralModuleDriver()
 		{
-			driverHandle = 0;
+			driverHandle = IntPtr.Zero;
 		}
 
-		public int DriverHandle
+		public IntPtr DriverHandle
 		{
 			get { return driverHandle; }
 		}
@@ -812,14 +816,17 @@ namespace Agilent.TMFramework.Connectivity
 
 		public void FreePXIPeripheralModuleDriver()
 		{
-			if(driverHandle > 0)
+			if(driverHandle != IntPtr.Zero)
+			{
 				WinApi.FreeLibrary(driverHandle);
+				driverHandle = IntPtr.Zero;
+			}
 		}
 
 		public int PXISA_PeripheralModule_GetCount(String vendor, String model, out int count)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
+			if(proAddress != IntPtr.Zero)
 			{
 				PeripheralModule_GetCount dynamicCall = (PeripheralModule_GetCount) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetCount));
 				return dynamicCall(vendor, model, out count);
@@ -830,8 +837,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_PeripheralModule_GetName(String vendor, String model, int index, StringBuilder name, StringBuilder addressInfo)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetName);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetName);
+			if(proAddress != IntPtr.Zero)
 			{
 				PeripheralModule_GetName dynamicCall = (PeripheralModule_GetName) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetName));
 				return dynamicCall(vendor, model, index, name, addressInfo);
@@ -843,8 +850,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_PeripheralModule_GetInformation(String name, String addressInfo, int field, out int value)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
+			if(proAddress != IntPtr.Zero)
 			{
 				PeripheralModule_GetInformation dynamicCall = (PeripheralModule_GetInformation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetInformation));
 				return dynamicCall(name, addressInfo, field, out value);
@@ -855,8 +862,8 @@ namespace Agilent.TMFramework.Connectivity
 
 		public int PXISA_PeripheralModule_GetInformationEx(String name, String addressInfo, String geoAddrSequence, int field, out int value)
 		{
-			int proAddress = WinApi.GetProcAddress(driverHandle, GetInformationEx);
-			if(proAddress > 0)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformationEx);
+			if(proAddress != IntPtr.Zero)
 			{
 				PeripheralModule_GetInformationEx dynamicCall = (PeripheralModule_GetInformationEx) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetInformationEx));
 				return dynamicCall(name, addressInfo, geoAddrSequence, field, out value);

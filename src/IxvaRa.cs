@@ -132,6 +132,7 @@ namespace Agilent.TMFramework.Connectivity
             {
                 EventViewerWriteEntry("Agilent PXI Resource Manager failed to build PCI tree. Exit......",
                                       EventLogEntryType.Error);
+                SetupAPIWrapper.DestroyPCIClassDeviceInfoSet(DeviceInfoSet);
                 // Returning here leaves the shared event unset, so waiters never see a ready
                 // signal.
                 return;

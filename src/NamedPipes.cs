@@ -6,7 +6,7 @@ namespace Agilent.TMFramework.Connectivity.NamedPipes
 {
     /// <summary>
     /// kernel32's event functions, for the event that is shared with processes in other sessions.
-    /// Handles are carried as int, as in WinApi.
+    /// Event handles are carried as int.
     /// </summary>
     public class GlobalObjectsNative
     {

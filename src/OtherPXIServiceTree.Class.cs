@@ -146,11 +146,11 @@ namespace Agilent.TMFramework.Connectivity
 									}
 									if (driverName != string.Empty)
 									{
-										// DriverHandle > 0 is the only success test applied after
-										// loading. Zero or a negative value means the library
-										// could not be loaded.
+										// A nonzero DriverHandle is the only success test applied
+										// after loading. Zero means the library could not be
+										// loaded.
 										pxiChassisDriver.LoadPXIChassisDriver(driverName);
-										if (pxiChassisDriver.DriverHandle > 0)
+										if (pxiChassisDriver.DriverHandle != IntPtr.Zero)
 										{
 											int retval;
 											temp_int2 = 0;
@@ -251,6 +251,7 @@ namespace Agilent.TMFramework.Connectivity
 											else if (retval < 0)
 											{
 												Utility.EventViewerWriteEntry("Chassis API (GetCount) call failed for chassis: " + chassisModelInList + ". Skip processing...", EventLogEntryType.Warning, event_log);
+												pxiChassisDriver.FreePXIChassisDriver();
 												continue;
 											}
 											pxiChassisDriver.FreePXIChassisDriver();
@@ -280,6 +281,7 @@ namespace Agilent.TMFramework.Connectivity
                 catch (Exception ex)
                 {
                     Utility.EventViewerWriteEntry("Unknown failure in process non-Agilent chassis. Message: " + ex.Message, EventLogEntryType.Warning, event_log);
+                    pxiChassisDriver.FreePXIChassisDriver();
                 }
             }
         }
@@ -334,6 +336,7 @@ namespace Agilent.TMFramework.Connectivity
         public static ArrayList SystemModules(string sModuleModel, EventLog event_log)
         {
             ArrayList systemModuleList = new ArrayList();
+            PXISystemModuleDriver pxiSystemModDriver = new PXISystemModuleDriver();
 
             try
             {
@@ -346,7 +349,6 @@ namespace Agilent.TMFramework.Connectivity
                     if (regKeySystemModules != null)
                     {
                         string driverName = string.Empty;
-                        PXISystemModuleDriver pxiSystemModDriver = new PXISystemModuleDriver();
                         string regKeypath = pxiSystemModulesKeyPath + "\\" + sModuleModel;
                         // A missing model key or a missing "Library" value leaves driverName
                         // empty. That case is logged as "drive is not found".
@@ -362,7 +364,7 @@ namespace Agilent.TMFramework.Connectivity
                         if (driverName != string.Empty)
                         {
                             pxiSystemModDriver.LoadPXISystemModuleDriver(driverName);
-                            if (pxiSystemModDriver.DriverHandle > 0)
+                            if (pxiSystemModDriver.DriverHandle != IntPtr.Zero)
                             {
                                 instanceCount = 0;
                                 // Success is a return value of 0. Only negative return values are
@@ -559,12 +561,11 @@ namespace Agilent.TMFramework.Connectivity
                                                 // link-information query failed.
                                                 if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetChassisEeprom(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, pxiSystemModule.ChassisEEPROM)) == 0)
                                                 {
-                                                    // Unicode decoder to convert bytes to characters
-                                                    Decoder decoder = Encoding.UTF8.GetDecoder();
-                                                    // The 256 bytes are decoded as UTF-8 into at most
-                                                    // 256 characters. Multi-byte sequences yield fewer
-                                                    // characters, which shifts every field offset that
-                                                    // follows.
+                                                    // Latin-1 decoder to convert bytes to characters
+                                                    Decoder decoder = Encoding.GetEncoding(28591).GetDecoder();
+                                                    // The 256 bytes are decoded as Latin-1 into 256
+                                                    // characters, one a byte, so every field stays at
+                                                    // its offset.
                                                     Char[] unicodeCArray = new char[256];
                                                     decoder.GetChars(pxiSystemModule.ChassisEEPROM, 0, 256, unicodeCArray, 0);
 
@@ -584,13 +585,11 @@ namespace Agilent.TMFramework.Connectivity
                                                     string strSerial = new string(cArray_serial);
 
 
-                                                    // Each field is cut at its first NUL. A window with
-                                                    // no NUL gives IndexOf of -1, Substring throws, and
-                                                    // the catch ends this model with only the instances
-                                                    // gathered so far.
-                                                    pxiSystemModule.ChassisVendor = strVendor.Substring(0, strVendor.IndexOf('\0'));
-                                                    pxiSystemModule.ChassisModel = strModel.Substring(0, strModel.IndexOf('\0'));
-                                                    pxiSystemModule.ChassisSerialNumber = strSerial.Substring(0, strSerial.IndexOf('\0'));
+                                                    // Each field is cut at its first NUL, or fills its
+                                                    // whole window.
+                                                    pxiSystemModule.ChassisVendor = strVendor.Split('\0')[0];
+                                                    pxiSystemModule.ChassisModel = strModel.Split('\0')[0];
+                                                    pxiSystemModule.ChassisSerialNumber = strSerial.Split('\0')[0];
 
                                                     Utility.EventViewerWriteEntry("Chassis EEPROM reports chassis vendor: "+pxiSystemModule.ChassisVendor+", chassis model: "+pxiSystemModule.ChassisModel+", and chassis SN: "+pxiSystemModule.ChassisSerialNumber, EventLogEntryType.Information, event_log);
                                                 }
@@ -628,6 +627,7 @@ namespace Agilent.TMFramework.Connectivity
             catch (Exception ex)
             {
                 Utility.EventViewerWriteEntry("Exception raised in processing sysem module: " + sModuleModel + ". Message = " + ex.Message, EventLogEntryType.Warning, event_log);
+                pxiSystemModDriver.FreePXISystemModuleDriver();
             }
             return systemModuleList;
         }
@@ -773,6 +773,7 @@ namespace Agilent.TMFramework.Connectivity
                             // The model key path is built from the vendor path and the model
                             // subkey name.
                             PXIperipheralModulesModuleKeyPath = pxiPeripheralModulesVendorKeyPath + "\\" + modelName;
+                            driverName = string.Empty;
 
                             using (RegistryKey regKeyPeripheralModule = Registry.LocalMachine.OpenSubKey(PXIperipheralModulesModuleKeyPath))
                             {
@@ -791,7 +792,7 @@ namespace Agilent.TMFramework.Connectivity
                             if (driverName != string.Empty)
                             {
                                 pxiPeripheralModDriver.LoadPXIPeripheralModuleDriver(driverName);
-                                if (pxiPeripheralModDriver.DriverHandle > 0)
+                                if (pxiPeripheralModDriver.DriverHandle != IntPtr.Zero)
                                 {
                                     instanceCount = 0;
                                     // The vendor name from the registry, not a fixed constant, is
@@ -905,6 +906,7 @@ namespace Agilent.TMFramework.Connectivity
             catch (Exception ex)
             {
                 Utility.EventViewerWriteEntry("Retrieving peripheral modules raised exception. Message = " + ex.Message, EventLogEntryType.Warning, event_log);
+                pxiPeripheralModDriver.FreePXIPeripheralModuleDriver();
             }
 
             return temp_pxiPeripheralModules;

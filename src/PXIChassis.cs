@@ -153,9 +153,7 @@ namespace Agilent.TMFramework.Connectivity
 			m_systemSlotLinkOrigin2 = baseSlotInfo.SystemSlotLinkOrigin2;
 			m_peripheralSlotLinkWidth1 = baseSlotInfo.PeripheralSlotLinkWidth1;
 			m_peripheralSlotLinkWidth2 = baseSlotInfo.PeripheralSlotLinkWidth2;
-			// Like the default constructor, the copy always marks itself as a PXIe slot (1),
-			// whatever the source's IsPxieSlot holds.
-			m_isPxieSlot = 1;
+			m_isPxieSlot = baseSlotInfo.IsPxieSlot;
 
 		}
 	}

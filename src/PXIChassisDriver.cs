@@ -14,7 +14,7 @@ namespace Agilent.TMFramework.Connectivity
 		
 		public PXIChassisDriver () 
 		{
-			driverHandle = 0;
+			driverHandle = IntPtr.Zero;
 		}
 		
 		/// <summary>
@@ -31,9 +31,9 @@ namespace Agilent.TMFramework.Connectivity
 		/// <summary>
 		/// This is the module handle returned by LoadLibrary. It stays 0 until a load succeeds.
 		/// </summary>
-		int driverHandle; //if the PXI driver is loaded, driverHandle>0, else driverHandle=0.
+		IntPtr driverHandle; //if the PXI driver is loaded, driverHandle!=0, else driverHandle=0.
 
-		public int DriverHandle
+		public IntPtr DriverHandle
 		{
 			get{return driverHandle;}
 		}
@@ -46,22 +46,23 @@ namespace Agilent.TMFramework.Connectivity
 		}
 		public void FreePXIChassisDriver()
 		{
-			// FreeLibrary is called only when a load has succeeded, and driverHandle keeps its
-			// value afterward.
-			if(driverHandle>0)
+			// FreeLibrary is called only when a load has succeeded, and driverHandle is 0
+			// afterward.
+			if(driverHandle!=IntPtr.Zero)
 			{
 				//free driver
 				WinApi.FreeLibrary(driverHandle);
+				driverHandle = IntPtr.Zero;
 			}
 		}
 
 		public int PXISA_Chassis_GetCount(string vendor, string model, out int count)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, GetCount); 
+			IntPtr test = WinApi.GetProcAddress(driverHandle, GetCount); 
 			// A nonzero address means the export exists. Otherwise every wrapper returns -1
 			// without calling into the library.
-			if (test > 0)
+			if (test != IntPtr.Zero)
 			{
 				Chassis_GetCount fn_ptr = 
 					(Chassis_GetCount) Marshal.GetDelegateForFunctionPointer(
@@ -80,8 +81,8 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetPCIRootBusNumber(string vendor, string model, int rootIndex, int chassisIndex, out int busNumber)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, GetPCIRootBusNumber); 
-			if (test > 0)
+			IntPtr test = WinApi.GetProcAddress(driverHandle, GetPCIRootBusNumber); 
+			if (test != IntPtr.Zero)
 			{
 				Chassis_GetPCIRootBusNumber fn_ptr = 
 					(Chassis_GetPCIRootBusNumber) Marshal.GetDelegateForFunctionPointer(
@@ -98,8 +99,8 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetDevFunNumbers(string vendor, string model, int chassisIndex, int slotNum, out short devNum, out short funNum)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, GetDevFunNumbers); 
-			if (test > 0)
+			IntPtr test = WinApi.GetProcAddress(driverHandle, GetDevFunNumbers); 
+			if (test != IntPtr.Zero)
 			{
 				Chassis_GetDevFunNumbers fn_ptr = 
 					(Chassis_GetDevFunNumbers) Marshal.GetDelegateForFunctionPointer(
@@ -121,8 +122,8 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetSlotInfo(string vendor, string model, int chassisIndex, int sloNum, out short busNum, out short devNum, out short funNum, StringBuilder slotPath, StringBuilder slotType)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, GetSlotInfo); 
-			if (test > 0)
+			IntPtr test = WinApi.GetProcAddress(driverHandle, GetSlotInfo); 
+			if (test != IntPtr.Zero)
 			{
 				Chassis_GetSlotInfo fn_ptr = 
 					(Chassis_GetSlotInfo) Marshal.GetDelegateForFunctionPointer(
@@ -146,8 +147,8 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetEEPROM(string vendor, string model, int chassisIndex, byte[] chassisEEPROM)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, GetEEPROM); 
-			if (test > 0)
+			IntPtr test = WinApi.GetProcAddress(driverHandle, GetEEPROM); 
+			if (test != IntPtr.Zero)
 			{
 				Chassis_GetEEPROM fn_ptr = 
 					(Chassis_GetEEPROM) Marshal.GetDelegateForFunctionPointer(
@@ -167,8 +168,8 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_WaitOnEvent(string vendor, string model, int chassisIndex, int eventType)
 		{
 			// find absolute address for function to call
-			int test = WinApi.GetProcAddress(driverHandle, WaitOnEvent); 
-			if (test > 0)
+			IntPtr test = WinApi.GetProcAddress(driverHandle, WaitOnEvent); 
+			if (test != IntPtr.Zero)
 			{
 				Chassis_WaitOnEvent fn_ptr = 
 					(Chassis_WaitOnEvent) Marshal.GetDelegateForFunctionPointer(

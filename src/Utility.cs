@@ -282,7 +282,7 @@ namespace Agilent.TMFramework.Connectivity
                                             else if (chassisDesc[index].ToLower().IndexOf("slotlist") >= 0)
                                             {
                                                 //PCIBusSegment1.SlotList     = 2, 3, 4
-                                                chassisInstance.PXI1BusSegArray[index2] = ParseList(chassisDesc[index]);
+                                                chassisInstance.PXI1BusSegArray[index2] = ParseList(chassisDesc[index]) ?? new int[0];
                                                 index++;
                                             }
                                             else
@@ -932,12 +932,12 @@ namespace Agilent.TMFramework.Connectivity
                             if (chassisInstance.SModule != null && chassisInstance.SModule.ChassisEEPROM.Length != 0
                                 && chassisInstance.IsAgilentChassis == 1)
                             {
-                                System.Text.Decoder decode = Encoding.UTF8.GetDecoder();
+                                System.Text.Decoder decode = Encoding.GetEncoding(28591).GetDecoder();
                                 Char[] lchars = new char[256];
 
-                                // Decodes exactly 256 bytes from offset 0. A shorter EEPROM array
-                                // throws, and the empty catch below then skips the remaining
-                                // chassis in the list without logging.
+                                // Decodes exactly 256 bytes from offset 0, one char a byte. A
+                                // shorter EEPROM array throws, and the empty catch below then
+                                // skips the remaining chassis in the list without logging.
                                 decode.GetChars(chassisInstance.SModule.ChassisEEPROM, 0, 256, lchars, 0);
                                 //Index 120 means the total number of occupied peripheral PXIe slots...
                                 int Peripheral_slots_num = (int)lchars[120];
@@ -1575,7 +1575,7 @@ namespace Agilent.TMFramework.Connectivity
                                             else if (pxiSysInfo[index].ToLower().IndexOf("slottype") >= 0)
                                             {
                                                 //SlotType = undefined slot
-                                                chassisFound[num2].Slots[sl_index].Slot_type = new StringBuilder(GetStringValue(pxiSysInfo[index]));
+                                                (isPxie ? chassisFound[num2].Slots : chassisFound[num2].Pxi1Slots)[sl_index].Slot_type = new StringBuilder(GetStringValue(pxiSysInfo[index]));
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("pcislotpath") >= 0)
@@ -2331,11 +2331,9 @@ namespace Agilent.TMFramework.Connectivity
                 {
                     string remove_list = " ';\"";
                     string s1 = tmp[0].Trim(remove_list.ToCharArray());
-                    // Takes everything after the first eight characters of the trimmed key.
-                    // "PXI_STAR8=4" gives "8" as the trigger line and 4 as the slot. A key that
-                    // still has a leading "." or a prefix after trimming leaves the parse failing,
-                    // and both outputs stay -1.
-                    string s2 = s1.Substring(8);
+                    // Takes everything after "PXI_STAR" in the trimmed key, past any leading "."
+                    // or prefix. "PXI_STAR8=4" gives "8" as the trigger line and 4 as the slot.
+                    string s2 = s1.Substring(s1.ToLower().IndexOf("pxi_star") + 8);
                     string s3 = tmp[1].Trim(remove_list.ToCharArray());
                     starTriggerLine = Int32.Parse(s2);
                     slotNumber = Int32.Parse(s3);

@@ -74,8 +74,9 @@ namespace Agilent.TMFramework.Connectivity
                 for(chassisIndex = 0; chassisIndex < chassisList.Count; chassisIndex++)
                 {
                     chassis = (PXIChassis)chassisList[chassisIndex];
-                    Utility.EventViewerWriteEntry("Total number of peripheral modules in chassis " + chassis.Chassis_num.ToString() + " is: " +
-                        chassis.PeripheralModules.Count.ToString(), EventLogEntryType.Information, event_log);
+                    if (chassis != null)
+                        Utility.EventViewerWriteEntry("Total number of peripheral modules in chassis " + chassis.Chassis_num.ToString() + " is: " +
+                            chassis.PeripheralModules.Count.ToString(), EventLogEntryType.Information, event_log);
                 }
 
                 // This count covers the whole agtPModules list, although only entries with

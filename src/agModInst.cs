@@ -50,10 +50,14 @@ namespace Agilent.TMFramework.Connectivity
       if (!m_eventLogInitialized)
       {
         AgModInstEventLog               = new System.Diagnostics.EventLog();
-        if (System.Diagnostics.EventLog.SourceExists(eventLogSource) == false)
+        try
         {
-          System.Diagnostics.EventLog.CreateEventSource(eventLogSource, eventLogName);
+          if (System.Diagnostics.EventLog.SourceExists(eventLogSource) == false)
+          {
+            System.Diagnostics.EventLog.CreateEventSource(eventLogSource, eventLogName);
+          }
         }
+        catch { }
         AgModInstEventLog.Source        = eventLogSource;
         AgModInstEventLog.Log           = eventLogName;
         try
@@ -266,8 +270,10 @@ namespace Agilent.TMFramework.Connectivity
                                           event_log);
         }
 
-        //close device handle
-        ret = agPcieX_Close(handle);
+        //close device handle; a read error is kept over the close result
+        int closeRet = agPcieX_Close(handle);
+        if (ret == 0)
+          ret = closeRet;
       }
 
       return ret;
@@ -304,8 +310,10 @@ namespace Agilent.TMFramework.Connectivity
                                           System.Diagnostics.EventLogEntryType.Warning,
                                           event_log);
         }
-        //close device handle
-        ret = agPcieX_Close(handle);
+        //close device handle; a slot number error is kept over the close result
+        int closeRet = agPcieX_Close(handle);
+        if (ret == 0)
+          ret = closeRet;
       }
       return ret;
     }

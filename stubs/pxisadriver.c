@@ -101,9 +101,10 @@ int PXISA_SystemModule_GetInformation(const char *name, const char *address, int
     return get_field("sysmod", address, key, value);
 }
 
+/* A field that fills its whole window has no NUL. */
 static void put_text(unsigned char *eeprom, int offset, const char *text, int size)
 {
-    hw_copy((char *)eeprom + offset, text, size);
+    strncpy((char *)eeprom + offset, text ? text : "", size);
 }
 
 /* 256 bytes: chassis vendor at 5, model at 65, serial number at 106, occupied peripheral slot

@@ -32,7 +32,7 @@ namespace Agilent.TMFramework.Connectivity.Tests
         [Fact]
         public void J1_ServiceStartWritesTheConfigurationAndSetsTheReadyEvent()
         {
-            using (SampleService service = new SampleService("serial=ZS0042117", "serial=ZS7770001"))
+            using (SampleService service = new SampleService("serial=ZS0042117", "serial=ZS77700012345", "addr=PXI0::20::0::0|", "addr=PXI0::20::0::0|chassis=1|"))
             {
                 Assert.Equal("set", service.WaitForEvent("set"));
                 string[] config = File.ReadAllLines(Path.Combine(service.Windir, "agPXICfg.ini"));
@@ -41,7 +41,7 @@ namespace Agilent.TMFramework.Connectivity.Tests
                 Assert.Equal(config, File.ReadAllLines(resources));
 
                 Assert.Subset(new HashSet<string>(Section(config, "chassisNumber", "1")),
-                    new HashSet<string> { "[Chassis1]", "modelString=ZX1810", "vendorString=Agilent Technologies", "serialNumber=ZS7770001" });
+                    new HashSet<string> { "[Chassis1]", "modelString=ZX1810", "vendorString=Agilent Technologies", "serialNumber=ZS77700012345" });
                 // The system module with its PCI device's IDs and range, in chassis 1.
                 Assert.Subset(new HashSet<string>(Section(config, "busNumber", "5")),
                     new HashSet<string> { "chassisNumber=1", "manufId=5564", "modelCode=8449", "memBaseBar0=0xF7E00000", "memSizeBar0=0x10000" });
@@ -104,7 +104,7 @@ namespace Agilent.TMFramework.Connectivity.Tests
                 "[System]", "ChassisList = 1,2", "",
                 "[Chassis1]", "Model = ZN1085", "Vendor = National Instruments", "SerialNumber = ZS7001", "Slots = 1,2,3", "TriggerBusList = 1", "",
                 "[Chassis1Slot2]", "PCIBusNumber = 4", "PCIDeviceNumber = 15", "PCISlotPath = PCIROOT(0)#PCI(1C00)",
-                "Vendor = National Instruments", "Model = ZN4070", "ModelInstance = 1", "AddressInfo = pci4::15::0", "",
+                "Vendor = National Instruments", "Model = ZN4070", "ModelInstance = 1", "AddressInfo = pci4::15::0", "SlotType = PXI-1Slot", "",
                 "[Chassis1TriggerBus1]", "SlotList = 1,2,3", "",
                 "[Chassis2]", "Model = ZN1036", "Vendor = Agilent Technologies", "SerialNumber = ZS7002", "Slots = 1,2", "",
                 "[Chassis2StarTrigger1]", "PXI_STAR0 = 2", "; end" };
@@ -113,7 +113,7 @@ namespace Agilent.TMFramework.Connectivity.Tests
                 "[Chassis1Slot1]", "SlotType = PXIeSystemSlot2Link", "AddressInfo = PXI0::3::0::0", "Vendor = National Instruments",
                 "Model = ZN8135", "SystemSlotLinkWidth1 = 4", "",
                 "[Chassis1Slot3]", "SlotType = PXIePeripheralSlot", "PeripheralSlotLinkWidth1 = 8", "AddressInfo = pci5::0::0", "Model = ZN6570", "",
-                "[Chassis1StarTrigger1]", "PXI_STAR1 = 3", "",
+                "[Chassis1StarTrigger1]", "PXI_STAR1 = 3", ".PXI_STAR2 = 2", "",
                 "[Chassis1TriggerBus1]", "SlotList = 1,2,3", "; end" };
             ArrayList chassisList = new ArrayList();
 
@@ -127,10 +127,10 @@ namespace Agilent.TMFramework.Connectivity.Tests
             Assert.Equal(new[] { "PXIeSystemSlot2Link", "", "PXIePeripheralSlot" }, first.Slots.Select(s => s.Slot_type.ToString()));
             Assert.Equal(8, first.Slots[2].PeripheralSlotLinkWidth1);
             Assert.Equal(new[] { 1, 1, 1 }, first.Slots.Select(s => s.TrigBus));
-            Assert.Equal(new[] { 1, 1 }, new[] { first.Slots[2].StarTrigBus, first.Slots[2].StarTriggerLine });
+            Assert.Equal(new[] { 1, 1, 1, 2 }, new[] { first.Slots[2].StarTrigBus, first.Slots[2].StarTriggerLine, first.Slots[1].StarTrigBus, first.Slots[1].StarTriggerLine });
             // The PXI-1 slots from pxisys.ini.
             Assert.Equal(new[] { 4, 15 }, new[] { first.Pxi1Slots[1].Bus_num, first.Pxi1Slots[1].Dev_num });
-            Assert.Equal("PCIROOT(0)#PCI(1C00)", first.Pxi1Slots[1].Slot_path.ToString());
+            Assert.Equal(new[] { "PCIROOT(0)#PCI(1C00)", "PXI-1Slot" }, new[] { first.Pxi1Slots[1].Slot_path.ToString(), first.Pxi1Slots[1].Slot_type.ToString() });
             Assert.Equal(new[] { 1, 1, 1 }, first.Pxi1Slots.Select(s => s.TrigBus));
             // The system slot's module and the peripheral modules.
             Assert.Equal(new object[] { 3, 0, 0, 1, "ZN8135", "PXIeSystemSlot2Link", 4, "ZN1085", "ZS7001" },

@@ -97,7 +97,7 @@ namespace Agilent.TMFramework.Connectivity.Tests
             byte[] eeprom = new byte[256];
             eeprom[120] = 3;
             eeprom[124] = 1;
-            byte[][] records = { new byte[] { 0x21, 1, 0x48 }, new byte[] { 0, 2, 0 }, new byte[] { 0x01, 3, 0x04 }, new byte[] { 0, 0, 0x08 } };
+            byte[][] records = { new byte[] { 0x21, 1, 0x48 }, new byte[] { 0, 2, 0 }, new byte[] { 0x01, 3, 0x04 }, new byte[] { 0, 0, 0x88 } };
             for (int i = 0; i < records.Length; i++)
                 Array.Copy(records[i], 0, eeprom, 130 + 4 * i, 3);
             PXIChassis agilent = new PXIChassis(), other = new PXIChassis();
@@ -114,7 +114,8 @@ namespace Agilent.TMFramework.Connectivity.Tests
                 agilent.Slots.Select(s => s.Slot_type.ToString()));
             Assert.Equal(new[] { 1, 2 }, new[] { agilent.Slots[1].SystemSlotLinkOrigin1, agilent.Slots[1].SystemSlotLinkOrigin2 });
             Assert.Equal(new[] { 8, 4 }, new[] { agilent.Slots[1].PeripheralSlotLinkWidth1, agilent.Slots[1].PeripheralSlotLinkWidth2 });
-            Assert.Equal(8, agilent.Slots[4].PeripheralSlotLinkWidth1);
+            // A byte of 0x80 or more is read as it stands.
+            Assert.Equal(new[] { 8, 8 }, new[] { agilent.Slots[4].PeripheralSlotLinkWidth1, agilent.Slots[4].PeripheralSlotLinkWidth2 });
             Assert.All(other.Slots, s => Assert.Equal("", s.Slot_type.ToString()));
         }
 
@@ -217,7 +218,8 @@ namespace Agilent.TMFramework.Connectivity.Tests
             ArrayList others = new ArrayList { Module(31, 0, 0, -1) };
             ArrayList systemModules = new ArrayList { new PXISystemModule { Bus_num = 32 }, attached };
 
-            WriteFile.WritePXIConfig(new ArrayList { chassis }, agilent, others, systemModules, null);
+            // A null entry in the chassis list is passed over.
+            WriteFile.WritePXIConfig(new ArrayList { chassis, null }, agilent, others, systemModules, null);
 
             string[] lines = File.ReadAllLines(Path.Combine(windir, "agPXICfg.ini"));
             Assert.Equal(new[] { "[Version]", "[Chassis1]", "[PxiDevice0]", "[PxiDevice1]", "[PxiDevice2]", "[PxiDevice3]", "[PxiDevice4]" },
