@@ -337,7 +337,7 @@ namespace Agilent.TMFramework.Connectivity
 													device.Dev_num == chassisInstance.Pxi1Slots[i].Dev_num)
 												{
 													match_slot = true;
-													MatchOneDeviceToChassis(device, chassisInstance, (int)chassisInstance.Pxi1Slots[i].Slot_num);
+													MatchOneDeviceToChassis(device, chassisInstance, chassisInstance.Pxi1Slots[i].Slot_num);
 													break;
 												}
 											}
@@ -721,7 +721,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
 			if(proAddress != IntPtr.Zero)
 			{
-				SystemModule_GetCount dynamicCall = (SystemModule_GetCount) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetCount));
+				SystemModule_GetCount dynamicCall = (SystemModule_GetCount) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(SystemModule_GetCount));
 				return dynamicCall(vendor, model, out count);
 			}
 			count = 0;
@@ -733,7 +733,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetName);
 			if(proAddress != IntPtr.Zero)
 			{
-				SystemModule_GetName dynamicCall = (SystemModule_GetName) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetName));
+				SystemModule_GetName dynamicCall = (SystemModule_GetName) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(SystemModule_GetName));
 				return dynamicCall(vendor, model, index, name, addressInfo);
 			}
 			name = null;
@@ -746,7 +746,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
 			if(proAddress != IntPtr.Zero)
 			{
-				SystemModule_GetInformation dynamicCall = (SystemModule_GetInformation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetInformation));
+				SystemModule_GetInformation dynamicCall = (SystemModule_GetInformation) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(SystemModule_GetInformation));
 				return dynamicCall(name, addressInfo, field, out value);
 			}
 			value = -1;
@@ -758,7 +758,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetChassisEEPROM);
 			if(proAddress != IntPtr.Zero)
 			{
-				SystemModule_GetChassisEeprom dynamicCall = (SystemModule_GetChassisEeprom) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_GetChassisEeprom));
+				SystemModule_GetChassisEeprom dynamicCall = (SystemModule_GetChassisEeprom) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(SystemModule_GetChassisEeprom));
 				return dynamicCall(name, addressInfo, chassisEeprom);
 			}
 			chassisEeprom = null;
@@ -770,7 +770,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, SMBusOperation);
 			if(proAddress != IntPtr.Zero)
 			{
-				SystemModule_SMBusOperation dynamicCall = (SystemModule_SMBusOperation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(SystemModule_SMBusOperation));
+				SystemModule_SMBusOperation dynamicCall = (SystemModule_SMBusOperation) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(SystemModule_SMBusOperation));
 				return dynamicCall(name, addressInfo, protocol, address, command, packetErrorCode, writeBufferCount, writeBuffer, out readBufferCount, readBuffer);
 			}
 			readBufferCount = -1;
@@ -828,7 +828,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetCount);
 			if(proAddress != IntPtr.Zero)
 			{
-				PeripheralModule_GetCount dynamicCall = (PeripheralModule_GetCount) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetCount));
+				PeripheralModule_GetCount dynamicCall = (PeripheralModule_GetCount) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(PeripheralModule_GetCount));
 				return dynamicCall(vendor, model, out count);
 			}
 			count = 0;
@@ -840,7 +840,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetName);
 			if(proAddress != IntPtr.Zero)
 			{
-				PeripheralModule_GetName dynamicCall = (PeripheralModule_GetName) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetName));
+				PeripheralModule_GetName dynamicCall = (PeripheralModule_GetName) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(PeripheralModule_GetName));
 				return dynamicCall(vendor, model, index, name, addressInfo);
 			}
 			name = null;
@@ -853,7 +853,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformation);
 			if(proAddress != IntPtr.Zero)
 			{
-				PeripheralModule_GetInformation dynamicCall = (PeripheralModule_GetInformation) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetInformation));
+				PeripheralModule_GetInformation dynamicCall = (PeripheralModule_GetInformation) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(PeripheralModule_GetInformation));
 				return dynamicCall(name, addressInfo, field, out value);
 			}
 			value = -1;
@@ -865,7 +865,7 @@ namespace Agilent.TMFramework.Connectivity
 			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetInformationEx);
 			if(proAddress != IntPtr.Zero)
 			{
-				PeripheralModule_GetInformationEx dynamicCall = (PeripheralModule_GetInformationEx) Marshal.GetDelegateForFunctionPointer((IntPtr)proAddress, typeof(PeripheralModule_GetInformationEx));
+				PeripheralModule_GetInformationEx dynamicCall = (PeripheralModule_GetInformationEx) Marshal.GetDelegateForFunctionPointer(proAddress, typeof(PeripheralModule_GetInformationEx));
 				return dynamicCall(name, addressInfo, geoAddrSequence, field, out value);
 			}
 			value = -1;

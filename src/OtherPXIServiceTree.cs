@@ -411,7 +411,7 @@ namespace Agilent.TMFramework.Connectivity
                                                 // Information code 100 returns the link count. All
                                                 // per-link queries below are made only when this
                                                 // call succeeds.
-                                                if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 100, out temp_int)) == 0)
+                                                if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_COUNT, out temp_int)) == 0)
                                                 {
                                                     Utility.EventViewerWriteEntry("Number of links for non-Agilent system module model: "+sModuleModel+" is: " + temp_int, EventLogEntryType.Information, event_log);
                                                     
@@ -420,7 +420,7 @@ namespace Agilent.TMFramework.Connectivity
                                                     // numbers of links 1 and 2. Codes 105 and 106 are
                                                     // logged as their subordinate bus numbers. A failed
                                                     // query leaves the property at its default value.
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 101, out link_number)) == 0)
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER, out link_number)) == 0)
                                                     {
                                                         Utility.EventViewerWriteEntry("PCI bus number of link 1 is: " + link_number + " for non Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
                                                         pxiSystemModule.PCIBusNumberOfLink1 = link_number;
@@ -431,7 +431,7 @@ namespace Agilent.TMFramework.Connectivity
                                                     }
 
                                                     link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 102, out link_number)) == 0)
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK2, out link_number)) == 0)
                                                     {
                                                         Utility.EventViewerWriteEntry("PCI bus number of link 2 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
                                                         pxiSystemModule.PCIBusNumberOfLink2 = link_number;
@@ -444,7 +444,7 @@ namespace Agilent.TMFramework.Connectivity
 
 
                                                     link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 105, out link_number)) == 0)
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER, out link_number)) == 0)
                                                     {
                                                         Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 1 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
                                                         pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink1 = link_number;
@@ -455,7 +455,7 @@ namespace Agilent.TMFramework.Connectivity
                                                     }
 
                                                     link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 106, out link_number)) == 0)
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK2, out link_number)) == 0)
                                                     {
                                                         Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 2 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
                                                         pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink2 = link_number;
@@ -473,12 +473,12 @@ namespace Agilent.TMFramework.Connectivity
                                                     if (temp_int == 2)
                                                     {
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 0, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth1 = port;
                                                         }
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 1, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK2, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth2 = port;
                                                         }
@@ -486,22 +486,22 @@ namespace Agilent.TMFramework.Connectivity
                                                     else if (temp_int == 4)
                                                     {
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 2, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK3, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth1 = port;
                                                         }
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 3, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK4, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth2 = port;
                                                         }
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 4, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK5, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth3 = port;
                                                         }
                                                         port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 5, out port)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK6, out port)) == 0)
                                                         {
                                                             pxiSystemModule.ControllerModuleLinkWidth4 = port;
                                                         }
@@ -511,7 +511,7 @@ namespace Agilent.TMFramework.Connectivity
                                                         // codes 103 and 104 give the bus numbers, and 107
                                                         // and 108 give the subordinate bus numbers.
                                                         link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 103, out link_number)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK3, out link_number)) == 0)
                                                         {
                                                             Utility.EventViewerWriteEntry("PCI bus number of link 3 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
                                                             pxiSystemModule.PCIBusNumberOfLink3 = link_number;
@@ -522,7 +522,7 @@ namespace Agilent.TMFramework.Connectivity
                                                         }
 
                                                         link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 104, out link_number)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK4, out link_number)) == 0)
                                                         {
                                                             Utility.EventViewerWriteEntry("PCI bus number of link 4 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
                                                             pxiSystemModule.PCIBusNumberOfLink4 = link_number;
@@ -534,7 +534,7 @@ namespace Agilent.TMFramework.Connectivity
 
 
                                                         link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 107, out link_number)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK3, out link_number)) == 0)
                                                         {
                                                             Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 3 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
                                                             pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink3 = link_number;
@@ -545,7 +545,7 @@ namespace Agilent.TMFramework.Connectivity
                                                         }
 
                                                         link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, 108, out link_number)) == 0)
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK4, out link_number)) == 0)
                                                         {
                                                             Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 4 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
                                                             pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink4 = link_number;
@@ -843,7 +843,7 @@ namespace Agilent.TMFramework.Connectivity
                                                 // Information code 0 is stored as the maximum link
                                                 // width, and code 101 as the negotiated link width.
                                                 // Both default to 0 on failure.
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, 0, out temp_int3)) == 0)
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_MAX, out temp_int3)) == 0)
                                                 {
                                                     pxiPeripheralModule.PeripheralModuleLinkWidthMax = temp_int3;
                                                 }
@@ -853,7 +853,7 @@ namespace Agilent.TMFramework.Connectivity
                                                 }
 
                                                 temp_int3 = 0;
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, 101, out temp_int3)) == 0)
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_NEGOTIATED, out temp_int3)) == 0)
                                                 {
                                                     pxiPeripheralModule.PeripheralModuleLinkWidthNegotiated = temp_int3;
                                                 }
@@ -865,7 +865,7 @@ namespace Agilent.TMFramework.Connectivity
                                                 // The slot query starts at -1, so a failed lookup
                                                 // does not leave a plausible slot number.
                                                 temp_int3 = -1;
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, 102, out temp_int3)) == 0)
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_PXI_SLOT, out temp_int3)) == 0)
                                                 {
                                                     pxiPeripheralModule.Slot_num = temp_int3;
                                                 }

@@ -59,14 +59,14 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetCount(string vendor, string model, out int count)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, GetCount); 
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetCount); 
 			// A nonzero address means the export exists. Otherwise every wrapper returns -1
 			// without calling into the library.
-			if (test != IntPtr.Zero)
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_GetCount fn_ptr = 
 					(Chassis_GetCount) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_GetCount));
+					proAddress, typeof(Chassis_GetCount));
 				return fn_ptr(vendor, model, out count); 
 			}
 			else
@@ -81,12 +81,12 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetPCIRootBusNumber(string vendor, string model, int rootIndex, int chassisIndex, out int busNumber)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, GetPCIRootBusNumber); 
-			if (test != IntPtr.Zero)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetPCIRootBusNumber); 
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_GetPCIRootBusNumber fn_ptr = 
 					(Chassis_GetPCIRootBusNumber) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_GetPCIRootBusNumber));
+					proAddress, typeof(Chassis_GetPCIRootBusNumber));
 				return fn_ptr(vendor, model, rootIndex, chassisIndex, out busNumber); 
 			}
 			else
@@ -99,12 +99,12 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetDevFunNumbers(string vendor, string model, int chassisIndex, int slotNum, out short devNum, out short funNum)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, GetDevFunNumbers); 
-			if (test != IntPtr.Zero)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetDevFunNumbers); 
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_GetDevFunNumbers fn_ptr = 
 					(Chassis_GetDevFunNumbers) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_GetDevFunNumbers));
+					proAddress, typeof(Chassis_GetDevFunNumbers));
 				return fn_ptr(vendor, model, chassisIndex, slotNum, out devNum, out funNum); 
 			}
 			else
@@ -119,16 +119,16 @@ namespace Agilent.TMFramework.Connectivity
 		/// slotPath and slotType are caller-allocated buffers that the native function writes into.
 		/// Their capacity must be set before the call.
 		/// </summary>
-		public int PXISA_Chassis_GetSlotInfo(string vendor, string model, int chassisIndex, int sloNum, out short busNum, out short devNum, out short funNum, StringBuilder slotPath, StringBuilder slotType)
+		public int PXISA_Chassis_GetSlotInfo(string vendor, string model, int chassisIndex, int slotNum, out short busNum, out short devNum, out short funNum, StringBuilder slotPath, StringBuilder slotType)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, GetSlotInfo); 
-			if (test != IntPtr.Zero)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetSlotInfo); 
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_GetSlotInfo fn_ptr = 
 					(Chassis_GetSlotInfo) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_GetSlotInfo));
-				return fn_ptr(vendor, model, chassisIndex, sloNum, out busNum, out devNum, out funNum, slotPath, slotType); 
+					proAddress, typeof(Chassis_GetSlotInfo));
+				return fn_ptr(vendor, model, chassisIndex, slotNum, out busNum, out devNum, out funNum, slotPath, slotType); 
 			}
 			else
 			{
@@ -147,12 +147,12 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_GetEEPROM(string vendor, string model, int chassisIndex, byte[] chassisEEPROM)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, GetEEPROM); 
-			if (test != IntPtr.Zero)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, GetEEPROM); 
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_GetEEPROM fn_ptr = 
 					(Chassis_GetEEPROM) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_GetEEPROM));
+					proAddress, typeof(Chassis_GetEEPROM));
 				return fn_ptr(vendor, model, chassisIndex, chassisEEPROM); 
 			}
 			else
@@ -168,12 +168,12 @@ namespace Agilent.TMFramework.Connectivity
 		public int PXISA_Chassis_WaitOnEvent(string vendor, string model, int chassisIndex, int eventType)
 		{
 			// find absolute address for function to call
-			IntPtr test = WinApi.GetProcAddress(driverHandle, WaitOnEvent); 
-			if (test != IntPtr.Zero)
+			IntPtr proAddress = WinApi.GetProcAddress(driverHandle, WaitOnEvent); 
+			if (proAddress != IntPtr.Zero)
 			{
 				Chassis_WaitOnEvent fn_ptr = 
 					(Chassis_WaitOnEvent) Marshal.GetDelegateForFunctionPointer(
-					(System.IntPtr)test, typeof(Chassis_WaitOnEvent));
+					proAddress, typeof(Chassis_WaitOnEvent));
 				return fn_ptr(vendor, model, chassisIndex, eventType); 
 			}
 			else

@@ -724,7 +724,7 @@ namespace Agilent.TMFramework.Connectivity
                             if (chassisDescriptions != null)
                             {
                                 // Create the chassis array here...
-                                PXIChassis[] chassisFound = (PXIChassis[])Array.CreateInstance(typeof(PXIChassis), chassisDescriptions.Length);
+                                PXIChassis[] chassisFound = new PXIChassis[chassisDescriptions.Length];
 
                                 for (int j = 0; j < chassisDescriptions.Length; j++)
                                 {
@@ -771,7 +771,7 @@ namespace Agilent.TMFramework.Connectivity
                             if (chassisDescriptions != null)
                             {
                                 // Create the chassis array here...
-                                PXIChassis[] chassisFound = (PXIChassis[])Array.CreateInstance(typeof(PXIChassis), chassisDescriptions.Length);
+                                PXIChassis[] chassisFound = new PXIChassis[chassisDescriptions.Length];
 
                                 for (int j = 0; j < chassisDescriptions.Length; j++)
                                 {
@@ -1144,9 +1144,9 @@ namespace Agilent.TMFramework.Connectivity
                 try
                 {
                     tokens = s.Split(lCharArray, StringSplitOptions.RemoveEmptyEntries);
-                    busNum = (int)Int16.Parse(tokens[1]);
-                    devNum = (int)Int16.Parse(tokens[2]);
-                    funNum = (int)Int16.Parse(tokens[3]);
+                    busNum = Int16.Parse(tokens[1]);
+                    devNum = Int16.Parse(tokens[2]);
+                    funNum = Int16.Parse(tokens[3]);
                 }
                 catch (Exception)
                 {
@@ -1168,9 +1168,9 @@ namespace Agilent.TMFramework.Connectivity
             try
             {
                 tokens = s.Split(lCharArray, StringSplitOptions.RemoveEmptyEntries);
-                busNum = (int)Int16.Parse(tokens[1]);
-                devNum = (int)Int16.Parse(tokens[2]);
-                funNum = (int)Int16.Parse(tokens[3]);
+                busNum = Int16.Parse(tokens[1]);
+                devNum = Int16.Parse(tokens[2]);
+                funNum = Int16.Parse(tokens[3]);
             }
             catch (Exception)
             {

@@ -99,7 +99,6 @@ namespace Agilent.TMFramework.Connectivity
                 int trigger_bus;
                 int star_trigger_line;
                 int star_trigger_bus;
-                ChassisSlotInfo chassisSlot;                
                 DeviceResource resource_item;
 
                 String ImplicitConfigFilePath;
@@ -196,10 +195,9 @@ namespace Agilent.TMFramework.Connectivity
                                         {
                                             if (si.Slot_num == 1)
                                             {
-                                                chassisSlot =(ChassisSlotInfo)si;
-                                                trigger_bus = chassisSlot.TrigBus;
-                                                star_trigger_line = chassisSlot.StarTriggerLine;
-                                                star_trigger_bus = chassisSlot.StarTrigBus;
+                                                trigger_bus = si.TrigBus;
+                                                star_trigger_line = si.StarTriggerLine;
+                                                star_trigger_bus = si.StarTrigBus;
                                                 break;
                                             }
                                         }
@@ -210,10 +208,9 @@ namespace Agilent.TMFramework.Connectivity
                                         {
                                             if (psi.Slot_num == 1) //This is a system module, and it should be added to the first slot
                                             {
-                                                chassisSlot = (ChassisSlotInfo)psi;
-                                                trigger_bus = chassisSlot.TrigBus;
-                                                star_trigger_line = chassisSlot.StarTriggerLine;
-                                                star_trigger_bus = chassisSlot.StarTrigBus;
+                                                trigger_bus = psi.TrigBus;
+                                                star_trigger_line = psi.StarTriggerLine;
+                                                star_trigger_bus = psi.StarTrigBus;
                                                 break;
                                             }
                                         }
@@ -297,10 +294,9 @@ namespace Agilent.TMFramework.Connectivity
                                             {
                                                 if (si.Slot_num == peripheral_.Slot_num)
                                                 {
-                                                    chassisSlot = (ChassisSlotInfo)si;
-                                                    trigger_bus = chassisSlot.TrigBus;
-                                                    star_trigger_line = chassisSlot.StarTriggerLine;
-                                                    star_trigger_bus = chassisSlot.StarTrigBus;
+                                                    trigger_bus = si.TrigBus;
+                                                    star_trigger_line = si.StarTriggerLine;
+                                                    star_trigger_bus = si.StarTrigBus;
                                                     break;
                                                 }
                                             }
@@ -311,10 +307,9 @@ namespace Agilent.TMFramework.Connectivity
                                             {
                                                 if (psi.Slot_num == peripheral_.Slot_num)
                                                 {
-                                                    chassisSlot = (ChassisSlotInfo)psi;
-                                                    trigger_bus = chassisSlot.TrigBus;
-                                                    star_trigger_line = chassisSlot.StarTriggerLine;
-                                                    star_trigger_bus = chassisSlot.StarTrigBus;
+                                                    trigger_bus = psi.TrigBus;
+                                                    star_trigger_line = psi.StarTriggerLine;
+                                                    star_trigger_bus = psi.StarTrigBus;
                                                     break;
                                                 }
                                             }
