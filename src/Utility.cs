@@ -18,7 +18,7 @@ namespace Agilent.TMFramework.Connectivity
 
         private const string pxiChassisRootKeyPath = @"SOFTWARE\PXISA\Services\Chassis\";
         private const string pxiNIChassisRootKeyPath = @"SOFTWARE\PXISA\Services\Chassis\National Instruments";
-        private const string pxiNIChassisRootKeyPath_alterate = @"SOFTWARE\PXISA\CurrentVersion\Services\Chassis\National Instruments";
+        private const string pxiNIChassisRootKeyPath_alternate = @"SOFTWARE\PXISA\CurrentVersion\Services\Chassis\National Instruments";
 
 
         private const string agIOLibRootKeyPath = @"SOFTWARE\Agilent\IO Libraries\CurrentVersion";
@@ -236,9 +236,9 @@ namespace Agilent.TMFramework.Connectivity
                 chassisInstance.PXI1BusSegArray = new int[chassisInstance.PXI1BusSegmentListArray.Length][];
 
                 int index = 0;
-                int k1 = 0;
-                int n2 = 0;
-                int num2 = 0;
+                int pxi1SlotCount = 0;
+                int slot_i = 0;
+                int segment_num = 0;
 
                 for (int i = 0; i < chassisInstance.PXI1BusSegmentListArray.Length; i++)
                 {
@@ -260,15 +260,15 @@ namespace Agilent.TMFramework.Connectivity
                         switch (desc_tag)
                         {
                             case DescriptionTags.PCIBusSegment:
-                                num2 = 0;
-                                GetTagNumber(chassisDesc[index], out num2, DescriptionTags.PCIBusSegment);
-                                if (num2 > 0)
+                                segment_num = 0;
+                                GetTagNumber(chassisDesc[index], out segment_num, DescriptionTags.PCIBusSegment);
+                                if (segment_num > 0)
                                 {
                                     //Locate the index of pxi1bussegment
                                     int index2;
                                     // A segment number not in the chassis segment list is ignored
                                     // along with its section.
-                                    index2 = FindIndexInArray(chassisInstance.PXI1BusSegmentListArray, num2);
+                                    index2 = FindIndexInArray(chassisInstance.PXI1BusSegmentListArray, segment_num);
                                     if (index2 != -1)
                                     {
                                         index++;
@@ -463,24 +463,24 @@ namespace Agilent.TMFramework.Connectivity
                     }
 
                     // Flattens the per-segment slot lists in segment order. Segments 1 and 2 with
-                    // {2,3,4} and {5,6} give k1 = 5 and Pxi1Slots numbered 2,3,4,5,6.
-                    k1 = 0;
-                    ArrayList alist_pxi1_busnum = new ArrayList();
+                    // {2,3,4} and {5,6} give pxi1SlotCount = 5 and Pxi1Slots numbered 2,3,4,5,6.
+                    pxi1SlotCount = 0;
+                    ArrayList alist_pxi1_slotnum = new ArrayList();
                     for (int i = 0; i < chassisInstance.PXI1BusSegmentListArray.Length; i++)
                     {
-                        k1 += chassisInstance.PXI1BusSegArray[i].Length;
-                        alist_pxi1_busnum.AddRange(chassisInstance.PXI1BusSegArray[i]);
+                        pxi1SlotCount += chassisInstance.PXI1BusSegArray[i].Length;
+                        alist_pxi1_slotnum.AddRange(chassisInstance.PXI1BusSegArray[i]);
                     }
                     // Pxi1Slots is left untouched when no segment had slots.
-                    if (k1 > 0)
+                    if (pxi1SlotCount > 0)
                     {
-                        chassisInstance.Pxi1Slots = new ChassisSlotInfo[k1];
-                        for (n2 = 0; n2 < k1; n2++)
+                        chassisInstance.Pxi1Slots = new ChassisSlotInfo[pxi1SlotCount];
+                        for (slot_i = 0; slot_i < pxi1SlotCount; slot_i++)
                         {
-                            chassisInstance.Pxi1Slots[n2] = new ChassisSlotInfo();
-                            if (n2 < alist_pxi1_busnum.Count)
+                            chassisInstance.Pxi1Slots[slot_i] = new ChassisSlotInfo();
+                            if (slot_i < alist_pxi1_slotnum.Count)
                             {
-                                chassisInstance.Pxi1Slots[n2].Slot_num = (int)alist_pxi1_busnum[n2];
+                                chassisInstance.Pxi1Slots[slot_i].Slot_num = (int)alist_pxi1_slotnum[slot_i];
                             }
                         }
                     }
@@ -531,7 +531,7 @@ namespace Agilent.TMFramework.Connectivity
                     }
                     else
                     {
-                        using (RegistryKey key_do_other_path = Registry.LocalMachine.OpenSubKey(Utility.pxiNIChassisRootKeyPath_alterate))
+                        using (RegistryKey key_do_other_path = Registry.LocalMachine.OpenSubKey(Utility.pxiNIChassisRootKeyPath_alternate))
                         {
                             if (key_do_other_path != null)
                                 nipxi_installed = true;
@@ -940,12 +940,12 @@ namespace Agilent.TMFramework.Connectivity
                                 // skips the remaining chassis in the list without logging.
                                 decode.GetChars(chassisInstance.SModule.ChassisEEPROM, 0, 256, lchars, 0);
                                 //Index 120 means the total number of occupied peripheral PXIe slots...
-                                int Peripheral_slots_num = (int)lchars[120];
-                                int loop_index;
-                                int num;
-                                int num2;
-                                int num3;
-                                int num5;
+                                int Peripheral_slots_num = lchars[120];
+                                int slot_num;
+                                int linkOrigins;
+                                int slotTypeBits;
+                                int linkWidths;
+                                int slotTypeCode;
 
                                 // Slot data is applied only when the chassis lists at least as
                                 // many slots as the EEPROM count at index 120. Otherwise the slot
@@ -954,15 +954,15 @@ namespace Agilent.TMFramework.Connectivity
                                 {
                                     for (int i = 0; i < chassisInstance.Slots.Length; i++)
                                     {
-                                        loop_index = chassisInstance.Slots[i].Slot_num;
-                                        if (loop_index == 1)
+                                        slot_num = chassisInstance.Slots[i].Slot_num;
+                                        if (slot_num == 1)
                                         {
-                                            num5 = (int)lchars[124];
-                                            if (num5 == 0) //02
+                                            slotTypeCode = lchars[124];
+                                            if (slotTypeCode == 0) //02
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXIeSystemSlot2Link");
                                             }
-                                            else if (num5 == 1) //04
+                                            else if (slotTypeCode == 1) //04
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXIeSystemSlot4Link");
                                             }
@@ -974,36 +974,36 @@ namespace Agilent.TMFramework.Connectivity
                                             // 130..132, and slot 3 reads 134..136. Slot numbers
                                             // are taken from Slot_num, not from the array
                                             // position.
-                                            num = (int)lchars[130 + 4 * (loop_index - 2)];
-                                            num2 = (int)lchars[131 + 4 * (loop_index - 2)];
-                                            num3 = (int)lchars[132 + 4 * (loop_index - 2)];
+                                            linkOrigins = lchars[130 + 4 * (slot_num - 2)];
+                                            slotTypeBits = lchars[131 + 4 * (slot_num - 2)];
+                                            linkWidths = lchars[132 + 4 * (slot_num - 2)];
 
                                             // The low nibble and the high nibble hold two separate
                                             // values. A byte of 0x21 gives origin1 = 1 and origin2
                                             // = 2.
-                                            chassisInstance.Slots[i].SystemSlotLinkOrigin1 = (int)(num & 0x0f);
-                                            chassisInstance.Slots[i].SystemSlotLinkOrigin2 = (int)((num & 0xf0) >> 4);
+                                            chassisInstance.Slots[i].SystemSlotLinkOrigin1 = linkOrigins & 0x0f;
+                                            chassisInstance.Slots[i].SystemSlotLinkOrigin2 = (linkOrigins & 0xf0) >> 4;
                                             // Only the low three bits select the slot type. Codes
                                             // 4..7 leave Slot_type as it was.
-                                            num5 = (int)(num2 & 0x7);
-                                            if (num5 == 0) //000
+                                            slotTypeCode = slotTypeBits & 0x7;
+                                            if (slotTypeCode == 0) //000
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXIePeripheralSlot");
                                             }
-                                            else if (num5 == 1) //001
+                                            else if (slotTypeCode == 1) //001
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXIeSystemTimingSlot");
                                             }
-                                            else if (num5 == 2) //010
+                                            else if (slotTypeCode == 2) //010
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXI-1Slot");
                                             }
-                                            else if (num5 == 3) //011
+                                            else if (slotTypeCode == 3) //011
                                             {
                                                 chassisInstance.Slots[i].Slot_type = new StringBuilder("PXIeHybridSlot");
                                             }
-                                            chassisInstance.Slots[i].PeripheralSlotLinkWidth1 = (int)(num3 & 0xf);
-                                            chassisInstance.Slots[i].PeripheralSlotLinkWidth2 = (int)((num3 & 0xf0) >> 4);
+                                            chassisInstance.Slots[i].PeripheralSlotLinkWidth1 = linkWidths & 0xf;
+                                            chassisInstance.Slots[i].PeripheralSlotLinkWidth2 = (linkWidths & 0xf0) >> 4;
                                         }
                                     }
                                 }
@@ -1344,9 +1344,9 @@ namespace Agilent.TMFramework.Connectivity
             if (chassisFound != null && pxiSysInfo != null && chassisFound.Length > 0)
             {
                 int index = 0;
-                int num2;   //Chassis number, slot number..
-                int num3;
-                int num4;
+                int chassisIndex;
+                int chassisNum;
+                int slotIndex;
 
                 try
                 {
@@ -1372,13 +1372,13 @@ namespace Agilent.TMFramework.Connectivity
                             // slots in the arrays built here.
                             case DescriptionTags.Chassis:
                                 //chassis =[Chassis - values defined in pxisys.ini
-                                num3 = GetChassisNumber(pxiSysInfo[index]);
-                                num2 = FindChassisIndex(chassisFound, num3);
-                                if (num2 != -1)
+                                chassisNum = GetChassisNumber(pxiSysInfo[index]);
+                                chassisIndex = FindChassisIndex(chassisFound, chassisNum);
+                                if (chassisIndex != -1)
                                 {
                                     if (isPxie)
                                     {
-                                        chassisFound[num2].IsPXIeChassis = 1;
+                                        chassisFound[chassisIndex].IsPXIeChassis = 1;
                                     }
                                     index++;
                                     while (index < (pxiSysInfo.Length - 1))
@@ -1389,29 +1389,29 @@ namespace Agilent.TMFramework.Connectivity
                                         }
                                         if (pxiSysInfo[index].ToLower().IndexOf("model") >= 0)
                                         {
-                                            chassisFound[num2].Model = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].Model = GetStringValue(pxiSysInfo[index]);
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("vendor") >= 0)
                                         {
-                                            chassisFound[num2].Vendor = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].Vendor = GetStringValue(pxiSysInfo[index]);
 
                                             // The vendor test is a case-insensitive substring
                                             // match on "agilent". It drives IsAgilentChassis,
                                             // which later picks the registry vendor folder and
                                             // whether EEPROM data is applied.
-                                            chassisFound[num2].IsAgilentChassis = chassisFound[num2].Vendor.ToLower().IndexOf("agilent") >= 0 ? 1 : 0;
+                                            chassisFound[chassisIndex].IsAgilentChassis = chassisFound[chassisIndex].Vendor.ToLower().IndexOf("agilent") >= 0 ? 1 : 0;
 
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("serialnumber") >= 0)
                                         {
-                                            chassisFound[num2].Serial_num = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].Serial_num = GetStringValue(pxiSysInfo[index]);
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("slots") >= 0 || pxiSysInfo[index].ToLower().IndexOf("slotlist") >= 0)
                                         {
-                                            chassisFound[num2].SlotList = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].SlotList = GetStringValue(pxiSysInfo[index]);
                                             int[] slots = ParseList(pxiSysInfo[index]);
                                             if (slots != null)
                                             {
@@ -1420,21 +1420,21 @@ namespace Agilent.TMFramework.Connectivity
                                                 // Pxi1Slots, marked as non-PXIe.
                                                 if (isPxie)
                                                 {
-                                                    chassisFound[num2].Slots = new ChassisSlotInfo[slots.Length];
+                                                    chassisFound[chassisIndex].Slots = new ChassisSlotInfo[slots.Length];
                                                     for (int sl_i = 0; sl_i < slots.Length; sl_i++)
                                                     {
-                                                        chassisFound[num2].Slots[sl_i] = new ChassisSlotInfo();
-                                                        chassisFound[num2].Slots[sl_i].Slot_num = slots[sl_i];
+                                                        chassisFound[chassisIndex].Slots[sl_i] = new ChassisSlotInfo();
+                                                        chassisFound[chassisIndex].Slots[sl_i].Slot_num = slots[sl_i];
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    chassisFound[num2].Pxi1Slots = new ChassisSlotInfo[slots.Length];
+                                                    chassisFound[chassisIndex].Pxi1Slots = new ChassisSlotInfo[slots.Length];
                                                     for (int sl_i = 0; sl_i < slots.Length; sl_i++)
                                                     {
-                                                        chassisFound[num2].Pxi1Slots[sl_i] = new ChassisSlotInfo();
-                                                        chassisFound[num2].Pxi1Slots[sl_i].Slot_num = slots[sl_i];
-                                                        chassisFound[num2].Pxi1Slots[sl_i].IsPxieSlot = 0;
+                                                        chassisFound[chassisIndex].Pxi1Slots[sl_i] = new ChassisSlotInfo();
+                                                        chassisFound[chassisIndex].Pxi1Slots[sl_i].Slot_num = slots[sl_i];
+                                                        chassisFound[chassisIndex].Pxi1Slots[sl_i].IsPxieSlot = 0;
                                                     }
                                                 }
                                             }
@@ -1442,37 +1442,37 @@ namespace Agilent.TMFramework.Connectivity
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("pcibussegmentlist") >= 0)
                                         {
-                                            chassisFound[num2].PXI1BusSegmentList = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].PXI1BusSegmentList = GetStringValue(pxiSysInfo[index]);
                                             int[] pxi1BSegs = ParseList(pxiSysInfo[index]);
                                             if (pxi1BSegs != null)
                                             {
-                                                chassisFound[num2].PXI1BusSegmentListArray = new int[pxi1BSegs.Length];
-                                                Array.Copy(pxi1BSegs, chassisFound[num2].PXI1BusSegmentListArray, pxi1BSegs.Length);
-                                                chassisFound[num2].PXI1BusNumbers = new int[pxi1BSegs.Length];
+                                                chassisFound[chassisIndex].PXI1BusSegmentListArray = new int[pxi1BSegs.Length];
+                                                Array.Copy(pxi1BSegs, chassisFound[chassisIndex].PXI1BusSegmentListArray, pxi1BSegs.Length);
+                                                chassisFound[chassisIndex].PXI1BusNumbers = new int[pxi1BSegs.Length];
                                                 // Every segment starts with an empty slot array.
                                                 // Later code can then sum lengths and concatenate
                                                 // without null checks.
-                                                chassisFound[num2].PXI1BusSegArray = new int[pxi1BSegs.Length][];
+                                                chassisFound[chassisIndex].PXI1BusSegArray = new int[pxi1BSegs.Length][];
                                                 for (int i = 0; i < pxi1BSegs.Length; i++)
                                                 {
-                                                    chassisFound[num2].PXI1BusSegArray[i] = new int[0];
+                                                    chassisFound[chassisIndex].PXI1BusSegArray[i] = new int[0];
                                                 }
                                             }
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("triggerbuslist") >= 0)
                                         {
-                                            chassisFound[num2].TriggerBusList = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].TriggerBusList = GetStringValue(pxiSysInfo[index]);
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("starsystemtimingsetlist") >= 0)
                                         {
-                                            chassisFound[num2].StarSystemTimingSetList = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].StarSystemTimingSetList = GetStringValue(pxiSysInfo[index]);
                                             index++;
                                         }
                                         else if (pxiSysInfo[index].ToLower().IndexOf("startriggerlist") >= 0)
                                         {
-                                            chassisFound[num2].StarTriggerList = GetStringValue(pxiSysInfo[index]);
+                                            chassisFound[chassisIndex].StarTriggerList = GetStringValue(pxiSysInfo[index]);
                                             index++;
                                         }
                                         else
@@ -1525,13 +1525,13 @@ namespace Agilent.TMFramework.Connectivity
                                 tmp = null;
 
                                 GetChassisAndTagNums(pxiSysInfo[index], out chs_num, out sl_num, DescriptionTags.Slot);
-                                num2 = FindChassisIndex(chassisFound, chs_num);
-                                if (num2 != -1)
+                                chassisIndex = FindChassisIndex(chassisFound, chs_num);
+                                if (chassisIndex != -1)
                                 {
                                     // The slot must already be listed for this chassis, in the
                                     // list chosen by isPxie. If it is not, the whole section is
                                     // skipped.
-                                    sl_index = FindSlotIndex(chassisFound[num2], sl_num, isPxie);
+                                    sl_index = FindSlotIndex(chassisFound[chassisIndex], sl_num, isPxie);
                                     if (sl_index != -1)
                                     {
                                         index++;
@@ -1549,7 +1549,7 @@ namespace Agilent.TMFramework.Connectivity
                                                     //Reset the chassis and slot numbers here...
                                                     peripheral.Chassis_num = chs_num;
                                                     peripheral.Slot_num = sl_num;
-                                                    chassisFound[num2].PeripheralModules.Add(peripheral);
+                                                    chassisFound[chassisIndex].PeripheralModules.Add(peripheral);
                                                 }
                                                 if (tmp != null)
                                                 {
@@ -1557,61 +1557,61 @@ namespace Agilent.TMFramework.Connectivity
                                                     // Copies the system slot type from whichever slot
                                                     // entry has number 1. If there is none, Slot_type is
                                                     // left unset.
-                                                    for (int sl_i = 0; sl_i < chassisFound[num2].Slots.Length; sl_i++)
+                                                    for (int sl_i = 0; sl_i < chassisFound[chassisIndex].Slots.Length; sl_i++)
                                                     {
-                                                        if (chassisFound[num2].Slots[sl_i].Slot_num == 1) //This is the system slot - 1
+                                                        if (chassisFound[chassisIndex].Slots[sl_i].Slot_num == 1) //This is the system slot - 1
                                                         {
-                                                            tmp.Slot_type = chassisFound[num2].Slots[sl_i].Slot_type.ToString();
+                                                            tmp.Slot_type = chassisFound[chassisIndex].Slots[sl_i].Slot_type.ToString();
                                                             break;
                                                         }
                                                     }
-                                                    chassisFound[num2].SModule = tmp;
-                                                    chassisFound[num2].SMBus_num = tmp.Bus_num;
-                                                    chassisFound[num2].SMDev_num = tmp.Dev_num;
-                                                    chassisFound[num2].SMFun_num = tmp.Fun_num;
+                                                    chassisFound[chassisIndex].SModule = tmp;
+                                                    chassisFound[chassisIndex].SMBus_num = tmp.Bus_num;
+                                                    chassisFound[chassisIndex].SMDev_num = tmp.Dev_num;
+                                                    chassisFound[chassisIndex].SMFun_num = tmp.Fun_num;
                                                 }
                                                 break;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("slottype") >= 0)
                                             {
                                                 //SlotType = undefined slot
-                                                (isPxie ? chassisFound[num2].Slots : chassisFound[num2].Pxi1Slots)[sl_index].Slot_type = new StringBuilder(GetStringValue(pxiSysInfo[index]));
+                                                (isPxie ? chassisFound[chassisIndex].Slots : chassisFound[chassisIndex].Pxi1Slots)[sl_index].Slot_type = new StringBuilder(GetStringValue(pxiSysInfo[index]));
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("pcislotpath") >= 0)
                                             {
                                                 //PCISlotPath = PXI0::0::0
-                                                chassisFound[num2].Pxi1Slots[sl_index].Slot_path = new StringBuilder(GetStringValue(pxiSysInfo[index]));
+                                                chassisFound[chassisIndex].Pxi1Slots[sl_index].Slot_path = new StringBuilder(GetStringValue(pxiSysInfo[index]));
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("pcibusnumber") >= 0)
                                             {
-                                                chassisFound[num2].Pxi1Slots[sl_index].Bus_num = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Pxi1Slots[sl_index].Bus_num = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("pcidevicenumber") >= 0)
                                             {
-                                                chassisFound[num2].Pxi1Slots[sl_index].Dev_num = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Pxi1Slots[sl_index].Dev_num = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("systemslotlinkorigin1") >= 0)
                                             {
-                                                chassisFound[num2].Slots[sl_index].SystemSlotLinkOrigin1 = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Slots[sl_index].SystemSlotLinkOrigin1 = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("systemslotlinkorigin2") >= 0)
                                             {
-                                                chassisFound[num2].Slots[sl_index].SystemSlotLinkOrigin2 = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Slots[sl_index].SystemSlotLinkOrigin2 = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("peripheralslotlinkwidth1") >= 0)
                                             {
-                                                chassisFound[num2].Slots[sl_index].PeripheralSlotLinkWidth1 = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Slots[sl_index].PeripheralSlotLinkWidth1 = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("peripheralslotlinkwidth2") >= 0)
                                             {
-                                                chassisFound[num2].Slots[sl_index].PeripheralSlotLinkWidth2 = ParseForNumber(pxiSysInfo[index]);
+                                                chassisFound[chassisIndex].Slots[sl_index].PeripheralSlotLinkWidth2 = ParseForNumber(pxiSysInfo[index]);
                                                 index++;
                                             }
                                             else if (pxiSysInfo[index].ToLower().IndexOf("addressinfo") >= 0)
@@ -1648,7 +1648,7 @@ namespace Agilent.TMFramework.Connectivity
                                                     tmp.Dev_num = dev;
                                                     tmp.Fun_num = fun;
                                                     tmp.Slot_num = 1;
-                                                    tmp.Chassis_num = chassisFound[num2].Chassis_num;
+                                                    tmp.Chassis_num = chassisFound[chassisIndex].Chassis_num;
                                                 }
                                                 index++;
                                             }
@@ -1889,11 +1889,11 @@ namespace Agilent.TMFramework.Connectivity
                                 int StarTriggerLine;
 
                                 StarTrigger_num = 0;
-                                num2 = 0;
+                                chassisNum = 0;
 
-                                GetChassisAndTagNums(pxiSysInfo[index], out num2, out StarTrigger_num, DescriptionTags.StarTrigger);
-                                num3 = FindChassisIndex(chassisFound, num2);
-                                if (num3 != -1)
+                                GetChassisAndTagNums(pxiSysInfo[index], out chassisNum, out StarTrigger_num, DescriptionTags.StarTrigger);
+                                chassisIndex = FindChassisIndex(chassisFound, chassisNum);
+                                if (chassisIndex != -1)
                                 {
                                     if (StarTrigger_num > 0)
                                     {
@@ -1912,16 +1912,16 @@ namespace Agilent.TMFramework.Connectivity
                                                 ParseForStarTriggerInfo(pxiSysInfo[index], out StarTriggerLine, out slotNum);
 
                                                 //Locate the index of slot within the chassis.
-                                                num4 = FindSlotIndex(chassisFound[num3], slotNum, isPxie);
+                                                slotIndex = FindSlotIndex(chassisFound[chassisIndex], slotNum, isPxie);
                                                 if (isPxie)
                                                 {
-                                                    chassisFound[num3].Slots[num4].StarTriggerLine = StarTriggerLine;
-                                                    chassisFound[num3].Slots[num4].StarTrigBus = StarTrigger_num;
+                                                    chassisFound[chassisIndex].Slots[slotIndex].StarTriggerLine = StarTriggerLine;
+                                                    chassisFound[chassisIndex].Slots[slotIndex].StarTrigBus = StarTrigger_num;
                                                 }
                                                 else
                                                 {
-                                                    chassisFound[num3].Pxi1Slots[num4].StarTriggerLine = StarTriggerLine;
-                                                    chassisFound[num3].Pxi1Slots[num4].StarTrigBus = StarTrigger_num;
+                                                    chassisFound[chassisIndex].Pxi1Slots[slotIndex].StarTriggerLine = StarTriggerLine;
+                                                    chassisFound[chassisIndex].Pxi1Slots[slotIndex].StarTrigBus = StarTrigger_num;
                                                 }
 
                                                 index++;
@@ -1972,9 +1972,9 @@ namespace Agilent.TMFramework.Connectivity
 
                                 trigbus_num = 0;
 
-                                GetChassisAndTagNums(pxiSysInfo[index], out num2, out trigbus_num, DescriptionTags.TriggerBus);
-                                num3 = FindChassisIndex(chassisFound, num2);
-                                if (num3 != -1)
+                                GetChassisAndTagNums(pxiSysInfo[index], out chassisNum, out trigbus_num, DescriptionTags.TriggerBus);
+                                chassisIndex = FindChassisIndex(chassisFound, chassisNum);
+                                if (chassisIndex != -1)
                                 {
                                     if (trigbus_num > 0)
                                     {
@@ -1994,14 +1994,14 @@ namespace Agilent.TMFramework.Connectivity
                                                     foreach (int item in slot_list)
                                                     {
                                                         //Locate the index of slot within the chassis.
-                                                        num4 = FindSlotIndex(chassisFound[num3], item, isPxie);
+                                                        slotIndex = FindSlotIndex(chassisFound[chassisIndex], item, isPxie);
                                                         if (isPxie)
                                                         {
-                                                            chassisFound[num3].Slots[num4].TrigBus = trigbus_num;
+                                                            chassisFound[chassisIndex].Slots[slotIndex].TrigBus = trigbus_num;
                                                         }
                                                         else
                                                         {
-                                                            chassisFound[num3].Pxi1Slots[num4].TrigBus = trigbus_num;
+                                                            chassisFound[chassisIndex].Pxi1Slots[slotIndex].TrigBus = trigbus_num;
                                                         }
                                                     }
                                                 }
@@ -2181,56 +2181,56 @@ namespace Agilent.TMFramework.Connectivity
             string tagStr = string.Empty;
             try
             {
-                int num = s.ToLower().IndexOf("chassis");
-                int num2;
+                int chassisPos = s.ToLower().IndexOf("chassis");
+                int tagPos;
                 int totalLength = s.IndexOf(']');
                 int chassisLength, tagLength;
                 switch (tag)
                 {
                     case DescriptionTags.Slot:
-                        num2 = s.ToLower().IndexOf("slot");
+                        tagPos = s.ToLower().IndexOf("slot");
                         // The chassis number sits between the end of "chassis" (7 letters) and the
                         // tag keyword. In "[Chassis1Slot3]", chassis is at 1 and slot is at 9, so
                         // chassisStr = Substring(8, 1) = "1". With ']' at 14, tagStr =
                         // Substring(13, 14 - 9 - 4) = "3".
-                        chassisLength = num2 - num - 7;
-                        tagLength = totalLength - num2 - 4;
-                        chassisStr = s.Substring(num + 7, chassisLength);
-                        tagStr = s.Substring(num2 + 4, tagLength);
+                        chassisLength = tagPos - chassisPos - 7;
+                        tagLength = totalLength - tagPos - 4;
+                        chassisStr = s.Substring(chassisPos + 7, chassisLength);
+                        tagStr = s.Substring(tagPos + 4, tagLength);
                         break;
                     case DescriptionTags.TriggerBus:
-                        num2 = s.ToLower().IndexOf("triggerbus");
-                        chassisLength = num2 - num - 7;
-                        tagLength = totalLength - num2 - 10;
-                        chassisStr = s.Substring(num + 7, chassisLength);
-                        tagStr = s.Substring(num2 + 10, tagLength);
+                        tagPos = s.ToLower().IndexOf("triggerbus");
+                        chassisLength = tagPos - chassisPos - 7;
+                        tagLength = totalLength - tagPos - 10;
+                        chassisStr = s.Substring(chassisPos + 7, chassisLength);
+                        tagStr = s.Substring(tagPos + 10, tagLength);
                         break;
                     case DescriptionTags.StarTrigger:
-                        num2 = s.ToLower().IndexOf("startrigger");
-                        chassisLength = num2 - num - 7;
-                        tagLength = totalLength - num2 - 11;
-                        chassisStr = s.Substring(num + 7, chassisLength);
-                        tagStr = s.Substring(num2 + 11, tagLength);
+                        tagPos = s.ToLower().IndexOf("startrigger");
+                        chassisLength = tagPos - chassisPos - 7;
+                        tagLength = totalLength - tagPos - 11;
+                        chassisStr = s.Substring(chassisPos + 7, chassisLength);
+                        tagStr = s.Substring(tagPos + 11, tagLength);
                         break;
                     case DescriptionTags.StarSystemTimingSet:
                         // The plural keyword is tried first. The singular keyword is a prefix of
                         // it, so searching for the singular first would leave a stray "s" in front
                         // of the number.
-                        num2 = s.ToLower().IndexOf("starsystemtimingsets");
-                        if (num2 >= 0)
+                        tagPos = s.ToLower().IndexOf("starsystemtimingsets");
+                        if (tagPos >= 0)
                         {
-                            chassisLength = num2 - num - 7;
-                            tagLength = totalLength - num2 - 20;
-                            chassisStr = s.Substring(num + 7, chassisLength);
-                            tagStr = s.Substring(num2 + 20, tagLength);
+                            chassisLength = tagPos - chassisPos - 7;
+                            tagLength = totalLength - tagPos - 20;
+                            chassisStr = s.Substring(chassisPos + 7, chassisLength);
+                            tagStr = s.Substring(tagPos + 20, tagLength);
                         }
                         else
                         {
-                            num2 = s.ToLower().IndexOf("starsystemtimingset");
-                            chassisLength = num2 - num - 7;
-                            tagLength = totalLength - num2 - 19;
-                            chassisStr = s.Substring(num + 7, chassisLength);
-                            tagStr = s.Substring(num2 + 19, tagLength);
+                            tagPos = s.ToLower().IndexOf("starsystemtimingset");
+                            chassisLength = tagPos - chassisPos - 7;
+                            tagLength = totalLength - tagPos - 19;
+                            chassisStr = s.Substring(chassisPos + 7, chassisLength);
+                            tagStr = s.Substring(tagPos + 19, tagLength);
                         }
                         break;
                 }
@@ -2257,53 +2257,53 @@ namespace Agilent.TMFramework.Connectivity
             string tag_keyword = string.Empty;
             try
             {
-                int num2;
+                int tagPos;
                 int totalLength = s.IndexOf(']');
                 int tagLength;
                 switch (tag)
                 {
                     case DescriptionTags.Slot:
-                        num2 = s.ToLower().IndexOf("slot");
+                        tagPos = s.ToLower().IndexOf("slot");
                         tag_keyword = "slot";
-                        tagLength = totalLength - num2 - tag_keyword.Length;
-                        tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                        tagLength = totalLength - tagPos - tag_keyword.Length;
+                        tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         break;
                     case DescriptionTags.TriggerBus:
-                        num2 = s.ToLower().IndexOf("triggerbus");
+                        tagPos = s.ToLower().IndexOf("triggerbus");
                         tag_keyword = "triggerbus";
-                        tagLength = totalLength - num2 - tag_keyword.Length;
-                        tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                        tagLength = totalLength - tagPos - tag_keyword.Length;
+                        tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         break;
                     case DescriptionTags.StarTrigger:
-                        num2 = s.ToLower().IndexOf("startrigger");
+                        tagPos = s.ToLower().IndexOf("startrigger");
                         tag_keyword = "startrigger";
-                        tagLength = totalLength - num2 - tag_keyword.Length;
-                        tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                        tagLength = totalLength - tagPos - tag_keyword.Length;
+                        tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         break;
                     case DescriptionTags.StarSystemTimingSet:
-                        num2 = s.ToLower().IndexOf("starsystemtimingsets");
-                        if (num2 >= 0)
+                        tagPos = s.ToLower().IndexOf("starsystemtimingsets");
+                        if (tagPos >= 0)
                         {
                             tag_keyword = "starsystemtimingsets";
-                            tagLength = totalLength - num2 - tag_keyword.Length;
-                            tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                            tagLength = totalLength - tagPos - tag_keyword.Length;
+                            tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         }
                         else
                         {
-                            num2 = s.ToLower().IndexOf("starsystemtimingset");
+                            tagPos = s.ToLower().IndexOf("starsystemtimingset");
                             tag_keyword = "starsystemtimingset";
-                            tagLength = totalLength - num2 - tag_keyword.Length;
-                            tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                            tagLength = totalLength - tagPos - tag_keyword.Length;
+                            tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         }
                         break;
                     case DescriptionTags.PCIBusSegment:
                         // Only the "pxi1bussegment" spelling yields a number here. A header
                         // spelled "pcibussegment" leaves tag_num at 0, and callers then skip that
                         // section.
-                        num2 = s.ToLower().IndexOf("pxi1bussegment");
+                        tagPos = s.ToLower().IndexOf("pxi1bussegment");
                         tag_keyword = "pxi1bussegment";
-                        tagLength = totalLength - num2 - tag_keyword.Length;
-                        tagStr = s.Substring(num2 + tag_keyword.Length, tagLength);
+                        tagLength = totalLength - tagPos - tag_keyword.Length;
+                        tagStr = s.Substring(tagPos + tag_keyword.Length, tagLength);
                         break;
                 }
 
