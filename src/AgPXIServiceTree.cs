@@ -35,12 +35,12 @@ namespace Agilent.TMFramework.Connectivity
                 PXIChassis pChassis;
                 int ret;
                 int nCount = 0;
-                int nBusNumber = 0;
-                int nDevNum = 0;
+                int nChassisIndex = 0;
+                int nRootBusNumber = 0;
                 string pDescFilePath = string.Empty;
                 string pChassisKeyPath;
                 string pChassisDrvLibPath = string.Empty;
-                string driverPath = string.Empty;
+                string descFilePath = string.Empty;
                 string[] pDescription;
                 // Numbering starts after the entries already in the list, so new chassis get
                 // numbers that follow them. For example, with 3 entries already present, the first
@@ -91,12 +91,12 @@ namespace Agilent.TMFramework.Connectivity
                             {
                                 // The subkey name is the model name. It names both the description
                                 // file to find and the driver registry key to open.
-                                driverPath = Utility.FindFile(pDescFilePath, sChassisName);
-                                if (driverPath != string.Empty)
+                                descFilePath = Utility.FindFile(pDescFilePath, sChassisName);
+                                if (descFilePath != string.Empty)
                                 {
                                     // All description lines are read once per model and shared by
                                     // every instance of that model.
-                                    pDescription = File.ReadAllLines(driverPath);
+                                    pDescription = File.ReadAllLines(descFilePath);
                                     pChassisDrvLibPath = string.Empty;
                                     // This is the same path as pxiChassisKeyPath with the model
                                     // name appended as a subkey.
@@ -132,7 +132,7 @@ namespace Agilent.TMFramework.Connectivity
                                         {
                                             // process API calls
                                             nCount = 0;
-                                            nBusNumber = 0;
+                                            nChassisIndex = 0;
                                             // Only a zero return with a positive count processes
                                             // instances. A positive return or a zero count falls
                                             // through silently to freeing the driver. A negative
@@ -173,31 +173,30 @@ namespace Agilent.TMFramework.Connectivity
                                                     // this one.
                                                     if (pChassisToCheck.Slots.Length > 0)
                                                     {
-                                                        nDevNum = 0;
+                                                        nRootBusNumber = 0;
                                                         // The counter is raised only for instances whose
                                                         // slots parsed. It gives the 1-based instance number
                                                         // passed to the driver calls below. For example,
                                                         // with nCount = 2 the driver is asked about 1 and
                                                         // then 2.
-                                                        nBusNumber++;
+                                                        nChassisIndex++;
                                                         // PXI1BusSegmentListArray, PXI1BusNumbers and
                                                         // PXI1BusSegArray are indexed in parallel. Entry
                                                         // index of each refers to the same bus segment.
                                                         for (int index = 0; index < pChassisToCheck.PXI1BusSegmentListArray.Length; index++)
                                                         {
-                                                            // Despite its name, nDevNum receives the PCI bus
-                                                            // number for this segment. The number is stored per
-                                                            // segment and copied into every slot that belongs to
-                                                            // it.
+                                                            // nRootBusNumber receives the PCI bus number for this
+                                                            // segment. The number is stored per segment and
+                                                            // copied into every slot that belongs to it.
                                                             ret = pChassisDriver.PXISA_Chassis_GetPCIRootBusNumber(
                                                                 pxiVendor, sChassisName, pChassisToCheck.PXI1BusSegmentListArray[index],
-                                                                nBusNumber, out nDevNum);
+                                                                nChassisIndex, out nRootBusNumber);
                                                             if (0 == ret)
                                                             {
                                                                 Utility.EventViewerWriteEntry("PCI bus number for PXI1 bus segment number " +
-                                                                    pChassisToCheck.PXI1BusSegmentListArray[index].ToString() + " is: " + nDevNum.ToString() +
+                                                                    pChassisToCheck.PXI1BusSegmentListArray[index].ToString() + " is: " + nRootBusNumber.ToString() +
                                                                     " for chassis: " + pChassisToCheck.Model, EventLogEntryType.Information, event_log);
-                                                                pChassisToCheck.PXI1BusNumbers[index] = nDevNum;
+                                                                pChassisToCheck.PXI1BusNumbers[index] = nRootBusNumber;
                                                                 // Each slot number listed for the segment is matched
                                                                 // to the first Pxi1Slots entry with that slot
                                                                 // number. A listed slot that matches no entry is
@@ -209,7 +208,7 @@ namespace Agilent.TMFramework.Connectivity
                                                                     {
                                                                         if (pChassisToCheck.Pxi1Slots[m].Slot_num == slot_num)
                                                                         {
-                                                                            pChassisToCheck.Pxi1Slots[m].Bus_num = nDevNum;
+                                                                            pChassisToCheck.Pxi1Slots[m].Bus_num = nRootBusNumber;
                                                                             break;
                                                                         }
                                                                     }
@@ -230,20 +229,20 @@ namespace Agilent.TMFramework.Connectivity
                                                         }
                                                         for (int index = 0; index < pChassisToCheck.Pxi1Slots.Length; index++)
                                                         {
-                                                            short nSlotNum = 0;
-                                                            short nInstanceNum = 0;
+                                                            short nDevNum = 0;
+                                                            short nFunNum = 0;
                                                             // Device and function numbers are asked for per
                                                             // slot, using the same instance number that was
                                                             // passed to the bus query.
-                                                            ret = pChassisDriver.PXISA_Chassis_GetDevFunNumbers(pxiVendor, sChassisName, nBusNumber, 
-                                                                pChassisToCheck.Pxi1Slots[index].Slot_num, out nSlotNum, out nInstanceNum);
+                                                            ret = pChassisDriver.PXISA_Chassis_GetDevFunNumbers(pxiVendor, sChassisName, nChassisIndex, 
+                                                                pChassisToCheck.Pxi1Slots[index].Slot_num, out nDevNum, out nFunNum);
                                                             if (0 == ret)
                                                             {
-                                                                pChassisToCheck.Pxi1Slots[index].Dev_num = nSlotNum;
-                                                                pChassisToCheck.Pxi1Slots[index].Fun_num = nInstanceNum;
+                                                                pChassisToCheck.Pxi1Slots[index].Dev_num = nDevNum;
+                                                                pChassisToCheck.Pxi1Slots[index].Fun_num = nFunNum;
                                                                 Utility.EventViewerWriteEntry("PXI1 device and function numbers for slot: " +
                                                                     pChassisToCheck.Pxi1Slots[index].Slot_num.ToString() + " of chassis: " + pChassisToCheck.Model + " are " +
-                                                                    nSlotNum.ToString() + " and " + nInstanceNum.ToString(), EventLogEntryType.Information, event_log);
+                                                                    nDevNum.ToString() + " and " + nFunNum.ToString(), EventLogEntryType.Information, event_log);
                                                             }
                                                             else
                                                             {
@@ -430,13 +429,13 @@ namespace Agilent.TMFramework.Connectivity
                             {
                                 string sEntry = string.Empty;
                                 string sect = string.Empty;
-                                string driverPath = Utility.FindFile(pDescFilePath, sModuleName);
-                                if (driverPath != string.Empty)
+                                string descFilePath = Utility.FindFile(pDescFilePath, sModuleName);
+                                if (descFilePath != string.Empty)
                                 {
                                     // Only the first non-empty line containing "slotdetect", in
                                     // any letter case, is used. Its value selects the section
                                     // passed to the extended slot query.
-                                    string[] pDescription = File.ReadAllLines(driverPath);
+                                    string[] pDescription = File.ReadAllLines(descFilePath);
                                     foreach (string line in pDescription)
                                     {
                                         if (!line.Equals(string.Empty) && line.ToLower().IndexOf("slotdetect") >= 0)
@@ -1125,24 +1124,21 @@ namespace Agilent.TMFramework.Connectivity
                                             char[] chars = new char[256];
                                             latin1Decoder.GetChars(systemModule.ChassisEEPROM, 0, 256, chars, 0);
 
-                                            char[] temp1 = new char[60];
-                                            char[] temp2 = new char[40];
-                                            char[] temp3 = new char[13];
+                                            char[] vendorChars = new char[60];
+                                            char[] modelChars = new char[40];
+                                            char[] serialChars = new char[13];
                                             // Fixed windows are used: vendor is chars 5 to 64,
                                             // model is chars 65 to 104, serial is chars 106 to
                                             // 118.
-                                            Array.Copy(chars, 5, temp1, 0, 60);
-                                            Array.Copy(chars, 65, temp2, 0, 40);
-                                            Array.Copy(chars, 106, temp3, 0, 13);
-                                            string str1 = new string(temp1);
-                                            string str2 = new string(temp2);
-                                            string str3 = new string(temp3);
+                                            Array.Copy(chars, 5, vendorChars, 0, 60);
+                                            Array.Copy(chars, 65, modelChars, 0, 40);
+                                            Array.Copy(chars, 106, serialChars, 0, 13);
 
                                             // Each field ends at its first NUL, or fills its whole
                                             // window.
-                                            systemModule.ChassisVendor = str1.Split('\0')[0];
-                                            systemModule.ChassisModel = str2.Split('\0')[0];
-                                            systemModule.ChassisSerialNumber = str3.Split('\0')[0];
+                                            systemModule.ChassisVendor = new string(vendorChars).Split('\0')[0];
+                                            systemModule.ChassisModel = new string(modelChars).Split('\0')[0];
+                                            systemModule.ChassisSerialNumber = new string(serialChars).Split('\0')[0];
 
                                             Utility.EventViewerWriteEntry("Chassis EEPROM reports chassis vendor: " + systemModule.ChassisVendor +
                                                 ", chassis model: " + systemModule.ChassisModel + ", and chassis SN: " + systemModule.ChassisSerialNumber,

@@ -61,7 +61,7 @@ namespace Agilent.TMFramework.Connectivity
             if (chassisList != null)
             {
                 string descFilePath = string.Empty;
-                int result, temp_int1, temp_int2, temp_int3;
+                int result, busNumber, instanceCount, slotNum;
                 string driverName, regKeypath, descFileFormattedName, chassisModel, descFileFullPath;
 
                 // A single driver wrapper is reused for every model. Each model loads its own
@@ -153,17 +153,17 @@ namespace Agilent.TMFramework.Connectivity
 										if (pxiChassisDriver.DriverHandle != IntPtr.Zero)
 										{
 											int retval;
-											temp_int2 = 0;
-											temp_int1 = 0;
+											instanceCount = 0;
+											busNumber = 0;
 											// GetCount returns 0 on success. A positive non-zero
 											// return falls through without logging, and the driver
 											// is still freed. Only negative returns are reported
 											// as failures.
-											if ((retval = pxiChassisDriver.PXISA_Chassis_GetCount(pxiVendor, chassisModel, out temp_int2)) == 0)
+											if ((retval = pxiChassisDriver.PXISA_Chassis_GetCount(pxiVendor, chassisModel, out instanceCount)) == 0)
 											{
-												if (temp_int2 > 0)
+												if (instanceCount > 0)
 												{
-													Utility.EventViewerWriteEntry("The number of instances for chassis model: " + chassisModel + ", is: " + temp_int2, EventLogEntryType.Information, event_log);
+													Utility.EventViewerWriteEntry("The number of instances for chassis model: " + chassisModel + ", is: " + instanceCount, EventLogEntryType.Information, event_log);
 
 													// The .csv file is parsed once per model into a
 													// template. Each instance is then copy-constructed
@@ -176,7 +176,7 @@ namespace Agilent.TMFramework.Connectivity
 													Utility.ProcessChassisDesc(pxiChassisTemplate, csvFileLines, event_log);
 													// Instance indices passed to the driver are 1-based,
 													// running from 1 to the reported count.
-													for (int instanceCntr = 1; instanceCntr <= temp_int2; instanceCntr++)
+													for (int instanceCntr = 1; instanceCntr <= instanceCount; instanceCntr++)
 													{
 														// Incremented before assignment, so the first new
 														// chassis gets the original list count plus one.
@@ -196,7 +196,7 @@ namespace Agilent.TMFramework.Connectivity
 														// instance of that model is added.
 														if (pxiChassis.Slots.Length > 0)
 														{
-															temp_int1 = 0;
+															busNumber = 0;
 
 															// Segment j of PXI1BusSegmentListArray is aligned by
 															// index with PXI1BusNumbers[j] and
@@ -206,22 +206,22 @@ namespace Agilent.TMFramework.Connectivity
 															{
 																// The driver is queried per segment and per instance
 																// for the PCI root bus number behind that segment.
-																if ((result = pxiChassisDriver.PXISA_Chassis_GetPCIRootBusNumber(pxiVendor, chassisModel, pxiChassis.PXI1BusSegmentListArray[j], instanceCntr, out temp_int1)) == 0)
+																if ((result = pxiChassisDriver.PXISA_Chassis_GetPCIRootBusNumber(pxiVendor, chassisModel, pxiChassis.PXI1BusSegmentListArray[j], instanceCntr, out busNumber)) == 0)
 																{
-																	Utility.EventViewerWriteEntry("PCI bus number for PXI1 bus segment number " + pxiChassis.PXI1BusSegmentListArray[j] + " is: " + temp_int1 + " for chassis: " + pxiChassis.Model, EventLogEntryType.Information, event_log);
-																	pxiChassis.PXI1BusNumbers[j] = temp_int1;
+																	Utility.EventViewerWriteEntry("PCI bus number for PXI1 bus segment number " + pxiChassis.PXI1BusSegmentListArray[j] + " is: " + busNumber + " for chassis: " + pxiChassis.Model, EventLogEntryType.Information, event_log);
+																	pxiChassis.PXI1BusNumbers[j] = busNumber;
 																	// For every bus segment, update Pxi1Slots for its Bus_num information based on the correpsonding bus_segs_list for the bus segment 
 																	for (int bseg_Idx = 0; bseg_Idx < pxiChassis.PXI1BusSegArray[j].Length; bseg_Idx++)
 																	{
 																		// Every slot listed for this segment is given the
 																		// segment's bus number. Only the first Pxi1Slots
 																		// entry with a matching Slot_num is updated.
-																		temp_int3 = pxiChassis.PXI1BusSegArray[j][bseg_Idx];
+																		slotNum = pxiChassis.PXI1BusSegArray[j][bseg_Idx];
 																		for (int k = 0; k < pxiChassis.Pxi1Slots.Length; k++)
 																		{
-																			if (pxiChassis.Pxi1Slots[k].Slot_num == temp_int3)
+																			if (pxiChassis.Pxi1Slots[k].Slot_num == slotNum)
 																			{
-																				pxiChassis.Pxi1Slots[k].Bus_num = temp_int1;
+																				pxiChassis.Pxi1Slots[k].Bus_num = busNumber;
 																				break;
 																			}
 																		}
@@ -340,7 +340,7 @@ namespace Agilent.TMFramework.Connectivity
 
             try
             {
-                int instanceCount, retVal, link_number, port;
+                int instanceCount, retVal, busNumber, linkWidth;
 
                 // The parent key is reopened here so this overload can also be called on its own
                 // with just a model name.
@@ -407,34 +407,34 @@ namespace Agilent.TMFramework.Connectivity
                                                 pxiSystemModule.Dev_num = Dev_num;
                                                 pxiSystemModule.Fun_num = Fun_num;
 
-                                                int temp_int = 0;
+                                                int linkCount = 0;
                                                 // Information code 100 returns the link count. All
                                                 // per-link queries below are made only when this
                                                 // call succeeds.
-                                                if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_COUNT, out temp_int)) == 0)
+                                                if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_COUNT, out linkCount)) == 0)
                                                 {
-                                                    Utility.EventViewerWriteEntry("Number of links for non-Agilent system module model: "+sModuleModel+" is: " + temp_int, EventLogEntryType.Information, event_log);
+                                                    Utility.EventViewerWriteEntry("Number of links for non-Agilent system module model: "+sModuleModel+" is: " + linkCount, EventLogEntryType.Information, event_log);
                                                     
-                                                    link_number = 0;
+                                                    busNumber = 0;
                                                     // Codes 101 and 102 are logged as the PCI bus
                                                     // numbers of links 1 and 2. Codes 105 and 106 are
                                                     // logged as their subordinate bus numbers. A failed
                                                     // query leaves the property at its default value.
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER, out link_number)) == 0)
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER, out busNumber)) == 0)
                                                     {
-                                                        Utility.EventViewerWriteEntry("PCI bus number of link 1 is: " + link_number + " for non Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
-                                                        pxiSystemModule.PCIBusNumberOfLink1 = link_number;
+                                                        Utility.EventViewerWriteEntry("PCI bus number of link 1 is: " + busNumber + " for non Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
+                                                        pxiSystemModule.PCIBusNumberOfLink1 = busNumber;
                                                     }
                                                     else
                                                     {
                                                         Utility.EventViewerWriteEntry("Failed to retrieve PCI bus number for link 1 for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Warning, event_log);
                                                     }
 
-                                                    link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK2, out link_number)) == 0)
+                                                    busNumber = 0;
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK2, out busNumber)) == 0)
                                                     {
-                                                        Utility.EventViewerWriteEntry("PCI bus number of link 2 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
-                                                        pxiSystemModule.PCIBusNumberOfLink2 = link_number;
+                                                        Utility.EventViewerWriteEntry("PCI bus number of link 2 is: " + busNumber + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
+                                                        pxiSystemModule.PCIBusNumberOfLink2 = busNumber;
                                                     }
                                                     else
                                                     {
@@ -443,22 +443,22 @@ namespace Agilent.TMFramework.Connectivity
 
 
 
-                                                    link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER, out link_number)) == 0)
+                                                    busNumber = 0;
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER, out busNumber)) == 0)
                                                     {
-                                                        Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 1 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
-                                                        pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink1 = link_number;
+                                                        Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 1 is: " + busNumber + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
+                                                        pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink1 = busNumber;
                                                     }
                                                     else
                                                     {
                                                         Utility.EventViewerWriteEntry("Failed to retrieve subordinate PCI bus number for link 1 for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Warning, event_log);
                                                     }
 
-                                                    link_number = 0;
-                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK2, out link_number)) == 0)
+                                                    busNumber = 0;
+                                                    if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK2, out busNumber)) == 0)
                                                     {
-                                                        Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 2 is: " + link_number + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
-                                                        pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink2 = link_number;
+                                                        Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 2 is: " + busNumber + " for non-Agilent system module model: "+sModuleModel, EventLogEntryType.Information, event_log);
+                                                        pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink2 = busNumber;
                                                     }
                                                     else
                                                     {
@@ -470,62 +470,62 @@ namespace Agilent.TMFramework.Connectivity
                                                     // and a 4-link module uses codes 2 to 5. Any other
                                                     // count sets no widths. Port widths are not logged,
                                                     // and failures leave the width unset.
-                                                    if (temp_int == 2)
+                                                    if (linkCount == 2)
                                                     {
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth1 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth1 = linkWidth;
                                                         }
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK2, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK2, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth2 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth2 = linkWidth;
                                                         }
                                                     }
-                                                    else if (temp_int == 4)
+                                                    else if (linkCount == 4)
                                                     {
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK3, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK3, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth1 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth1 = linkWidth;
                                                         }
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK4, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK4, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth2 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth2 = linkWidth;
                                                         }
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK5, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK5, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth3 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth3 = linkWidth;
                                                         }
-                                                        port = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK6, out port)) == 0)
+                                                        linkWidth = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_LINK_WIDTH_MAX_LNK6, out linkWidth)) == 0)
                                                         {
-                                                            pxiSystemModule.ControllerModuleLinkWidth4 = port;
+                                                            pxiSystemModule.ControllerModuleLinkWidth4 = linkWidth;
                                                         }
 
 
                                                         // Links 3 and 4 are queried only for 4-link modules:
                                                         // codes 103 and 104 give the bus numbers, and 107
                                                         // and 108 give the subordinate bus numbers.
-                                                        link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK3, out link_number)) == 0)
+                                                        busNumber = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK3, out busNumber)) == 0)
                                                         {
-                                                            Utility.EventViewerWriteEntry("PCI bus number of link 3 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
-                                                            pxiSystemModule.PCIBusNumberOfLink3 = link_number;
+                                                            Utility.EventViewerWriteEntry("PCI bus number of link 3 is: " + busNumber + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
+                                                            pxiSystemModule.PCIBusNumberOfLink3 = busNumber;
                                                         }
                                                         else
                                                         {
                                                             Utility.EventViewerWriteEntry("Failed to retrieve PCI bus number for link 3 for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Warning, event_log);
                                                         }
 
-                                                        link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK4, out link_number)) == 0)
+                                                        busNumber = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_PCI_BUS_NUMBER_LNK4, out busNumber)) == 0)
                                                         {
-                                                            Utility.EventViewerWriteEntry("PCI bus number of link 4 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
-                                                            pxiSystemModule.PCIBusNumberOfLink4 = link_number;
+                                                            Utility.EventViewerWriteEntry("PCI bus number of link 4 is: " + busNumber + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
+                                                            pxiSystemModule.PCIBusNumberOfLink4 = busNumber;
                                                         }
                                                         else
                                                         {
@@ -533,22 +533,22 @@ namespace Agilent.TMFramework.Connectivity
                                                         }
 
 
-                                                        link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK3, out link_number)) == 0)
+                                                        busNumber = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK3, out busNumber)) == 0)
                                                         {
-                                                            Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 3 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
-                                                            pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink3 = link_number;
+                                                            Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 3 is: " + busNumber + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
+                                                            pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink3 = busNumber;
                                                         }
                                                         else
                                                         {
                                                             Utility.EventViewerWriteEntry("Failed to retrieve subordinate PCI bus number for link 3 for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Warning, event_log);
                                                         }
 
-                                                        link_number = 0;
-                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK4, out link_number)) == 0)
+                                                        busNumber = 0;
+                                                        if ((retVal = pxiSystemModDriver.PXISA_SystemModule_GetInformation(pxiSystemModule.InstanceName, pxiSystemModule.AddressInfo, (int)PXISystemModuleInformation.PXISA_SM_INFO_SUB_PCI_BUS_NUMBER_LNK4, out busNumber)) == 0)
                                                         {
-                                                            Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 4 is: " + link_number + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
-                                                            pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink4 = link_number;
+                                                            Utility.EventViewerWriteEntry("Subordinate PCI bus number of link 4 is: " + busNumber + " for non-Agilent system module model: " + sModuleModel, EventLogEntryType.Information, event_log);
+                                                            pxiSystemModule.SubPCIBusNumberForParentBridgeOfTheBusOfLink4 = busNumber;
                                                         }
                                                         else
                                                         {
@@ -580,16 +580,13 @@ namespace Agilent.TMFramework.Connectivity
                                                     Array.Copy(unicodeCArray, 65, cArray_model, 0, 40);
                                                     Array.Copy(unicodeCArray, 106, cArray_serial, 0, 13);
 
-                                                    string strVendor = new string(cArray_vendor);
-                                                    string strModel = new string(cArray_model);
-                                                    string strSerial = new string(cArray_serial);
 
 
                                                     // Each field is cut at its first NUL, or fills its
                                                     // whole window.
-                                                    pxiSystemModule.ChassisVendor = strVendor.Split('\0')[0];
-                                                    pxiSystemModule.ChassisModel = strModel.Split('\0')[0];
-                                                    pxiSystemModule.ChassisSerialNumber = strSerial.Split('\0')[0];
+                                                    pxiSystemModule.ChassisVendor = new string(cArray_vendor).Split('\0')[0];
+                                                    pxiSystemModule.ChassisModel = new string(cArray_model).Split('\0')[0];
+                                                    pxiSystemModule.ChassisSerialNumber = new string(cArray_serial).Split('\0')[0];
 
                                                     Utility.EventViewerWriteEntry("Chassis EEPROM reports chassis vendor: "+pxiSystemModule.ChassisVendor+", chassis model: "+pxiSystemModule.ChassisModel+", and chassis SN: "+pxiSystemModule.ChassisSerialNumber, EventLogEntryType.Information, event_log);
                                                 }
@@ -760,7 +757,7 @@ namespace Agilent.TMFramework.Connectivity
             {
                 PXIPeripheralModule pxiPeripheralModule;
                 string PXIperipheralModulesModuleKeyPath;
-                int instanceCount, retVal, temp_int1, temp_int2, temp_int3;
+                int instanceCount, retVal, busNum, devNum, funNum, attribute;
                 StringBuilder instanceName, address_info;
 
                 using (RegistryKey regKeyPeripheralModules = Registry.LocalMachine.OpenSubKey(pxiPeripheralModulesVendorKeyPath))
@@ -823,13 +820,13 @@ namespace Agilent.TMFramework.Connectivity
                                                     pxiPeripheralModule.IsPXIExpress = 1;
                                                     // These start at -1 so that fields the parser does
                                                     // not set stay recognisably unset.
-                                                    temp_int1 = -1;
-                                                    temp_int2 = -1;
-                                                    temp_int3 = -1;
-                                                    Utility.ParseAddressInfo1(address_info.ToString(), out temp_int1, out temp_int2, out temp_int3);
-                                                    pxiPeripheralModule.Bus_num = temp_int1;
-                                                    pxiPeripheralModule.Dev_num = temp_int2;
-                                                    pxiPeripheralModule.Fun_num = temp_int3;
+                                                    busNum = -1;
+                                                    devNum = -1;
+                                                    funNum = -1;
+                                                    Utility.ParseAddressInfo1(address_info.ToString(), out busNum, out devNum, out funNum);
+                                                    pxiPeripheralModule.Bus_num = busNum;
+                                                    pxiPeripheralModule.Dev_num = devNum;
+                                                    pxiPeripheralModule.Fun_num = funNum;
                                                 }
                                                 else
                                                 {
@@ -839,23 +836,23 @@ namespace Agilent.TMFramework.Connectivity
                                                     continue;
                                                 }
 
-                                                temp_int3 = 0;
+                                                attribute = 0;
                                                 // Information code 0 is stored as the maximum link
                                                 // width, and code 101 as the negotiated link width.
                                                 // Both default to 0 on failure.
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_MAX, out temp_int3)) == 0)
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_MAX, out attribute)) == 0)
                                                 {
-                                                    pxiPeripheralModule.PeripheralModuleLinkWidthMax = temp_int3;
+                                                    pxiPeripheralModule.PeripheralModuleLinkWidthMax = attribute;
                                                 }
                                                 else
                                                 {
                                                     Utility.EventViewerWriteEntry("Driver AP call (PXISA_PeripheralModule_GetInformation) failed for module: " + modelName, EventLogEntryType.Warning, event_log);
                                                 }
 
-                                                temp_int3 = 0;
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_NEGOTIATED, out temp_int3)) == 0)
+                                                attribute = 0;
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_LINK_WIDTH_NEGOTIATED, out attribute)) == 0)
                                                 {
-                                                    pxiPeripheralModule.PeripheralModuleLinkWidthNegotiated = temp_int3;
+                                                    pxiPeripheralModule.PeripheralModuleLinkWidthNegotiated = attribute;
                                                 }
                                                 else
                                                 {
@@ -864,10 +861,10 @@ namespace Agilent.TMFramework.Connectivity
 
                                                 // The slot query starts at -1, so a failed lookup
                                                 // does not leave a plausible slot number.
-                                                temp_int3 = -1;
-                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_PXI_SLOT, out temp_int3)) == 0)
+                                                attribute = -1;
+                                                if ((retVal = pxiPeripheralModDriver.PXISA_PeripheralModule_GetInformation(pxiPeripheralModule.InstanceName, pxiPeripheralModule.AddressInfo, (int)PXIPeripheralModuleInformation.PXISA_PM_INFO_PXI_SLOT, out attribute)) == 0)
                                                 {
-                                                    pxiPeripheralModule.Slot_num = temp_int3;
+                                                    pxiPeripheralModule.Slot_num = attribute;
                                                 }
                                                 else
                                                 {
