@@ -55,7 +55,7 @@ namespace Agilent.TMFramework.Connectivity
 			bool is_BAR_checked = false;
 			String generic_PMDriver_path = AgPXIServiceTree.GetGenericPeripheralModuleDriverPath();
 			String specific_PMDriver_path = String.Empty;
-			ulong base_address, size_address;
+			ulong base_address, upper_address;
 
 			if(generic_PMDriver_path != String.Empty)
 			{
@@ -124,11 +124,11 @@ namespace Agilent.TMFramework.Connectivity
 														case 4:
 															resource.is64BitBar = 1;
 															base_address = (config_space.Bar[i] & 4294967280);
-															size_address = config_space.Bar[++i];
+															upper_address = config_space.Bar[++i];
 															// The upper dword goes above the masked lower dword.
 															// For example, Bar[i] = 0xF000000C and Bar[i+1] =
 															// 0x1 give min = 0x1F0000000.
-															resource.min = ((size_address << 32) | base_address);
+															resource.min = ((upper_address << 32) | base_address);
 															break;
 													}
 												}

@@ -14,7 +14,7 @@ namespace Agilent.TMFramework.Connectivity
 			private string m_instanceName;
 			private string m_addressInfo;
 			private int m_PeripheralModuleLinkWidthMax;
-			private int m_bus_um;
+			private int m_bus_num;
 			private int m_dev_num;
 			private int m_fun_num;
 			private int m_PeripheralModuleLinkWidthNegotiated;
@@ -49,8 +49,8 @@ namespace Agilent.TMFramework.Connectivity
 			}
 			public int Bus_num
 			{
-				get{return m_bus_um;} 
-				set{m_bus_um = value;} 
+				get{return m_bus_num;} 
+				set{m_bus_num = value;} 
 			}
 			public int Dev_num
 			{
@@ -164,7 +164,7 @@ namespace Agilent.TMFramework.Connectivity
 					m_instanceName = device.Model;
 					m_addressInfo = string.Empty;
 					m_PeripheralModuleLinkWidthMax = 0;
-					m_bus_um = device.Bus_num;
+					m_bus_num = device.Bus_num;
 					m_dev_num = device.Dev_num;
 					m_fun_num = device.Fun_num;
 					m_PeripheralModuleLinkWidthNegotiated = 0;
@@ -195,7 +195,7 @@ namespace Agilent.TMFramework.Connectivity
 					m_instanceName = string.Empty;
 					m_addressInfo = string.Empty;
 					m_PeripheralModuleLinkWidthMax = 0;
-					m_bus_um = -1;
+					m_bus_num = -1;
 					m_dev_num = -1;
 					m_fun_num = -1;
 					m_PeripheralModuleLinkWidthNegotiated = 0;
@@ -230,7 +230,7 @@ namespace Agilent.TMFramework.Connectivity
 				m_instanceName = string.Empty;
 				m_addressInfo = string.Empty;
 				m_PeripheralModuleLinkWidthMax = 0;
-				m_bus_um = -1;
+				m_bus_num = -1;
 				m_dev_num = -1;
 				m_fun_num = -1;
 				m_PeripheralModuleLinkWidthNegotiated = 0;
